@@ -1,0 +1,9 @@
+namespace Converter;
+
+/// <summary>
+/// Shapes an annotation can have.
+/// </summary>
+public enum AnnotationType
+{
+	POLYGON, CIRCLE
+}

@@ -1,0 +1,51 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace Converter.Common;
+/// <summary>
+/// Protects strings with DPAPI for the current Windows user, so protected text can only be read
+/// back by the same user.
+/// </summary>
+public class StringProtection
+{
+	/// <summary>
+	/// Must stay identical between Protect and Unprotect, or previously stored strings can no
+	/// longer be decrypted.
+	/// </summary>
+	private static byte[] s_aditionalEntropy = { 0, 0, 0, 0, 0 };
+
+	public static bool Protect(string str, out string protectedStr)
+	{
+		// ASCII encoding turns any non-ASCII character into '?', so such strings do not
+		// round-trip.
+		byte[] array = Encoding.ASCII.GetBytes(str);
+
+		try
+		{
+			protectedStr = Convert.ToBase64String(ProtectedData.Protect(array, s_aditionalEntropy, DataProtectionScope.CurrentUser));
+		}
+		catch
+		{
+			protectedStr = "";
+			return false;
+		}
+		return true;
+	}
+	public static bool Unprotect(string str, out string unprotectedStr)
+	{
+		// Outside the try, so malformed Base64 throws FormatException instead of returning false.
+		byte[] protectedData = Convert.FromBase64String(str);
+
+		try
+		{
+			unprotectedStr = Encoding.ASCII.GetString(ProtectedData.Unprotect(protectedData, s_aditionalEntropy, DataProtectionScope.CurrentUser));
+		}
+		catch
+		{
+			unprotectedStr = "";
+			return false;
+		}
+		return true;
+	}
+}

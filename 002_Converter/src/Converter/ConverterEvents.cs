@@ -1,0 +1,30 @@
+using System;
+
+namespace Converter;
+
+/// <summary>
+/// Event data naming the slide and format involved in an overflow, matching the DCM_BOT_OVERFLOW
+/// result code.
+/// </summary>
+public class CBOTOverflowEventArg:EventArgs
+{
+    string _slidename;
+    SlideConverterManaged.SlideFormat _format;
+    public CBOTOverflowEventArg(string slidename, SlideConverterManaged.SlideFormat format)
+    {
+        _slidename = slidename;
+        _format = format;
+    }
+
+    public string Slidename
+    {
+        get { return _slidename; }
+    }
+
+    public SlideConverterManaged.SlideFormat Format
+    {
+        get { return _format; }
+    }
+}
+
+public delegate void DBOTOverflowEventHadler(object sender, CBOTOverflowEventArg e);
