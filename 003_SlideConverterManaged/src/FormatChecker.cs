@@ -177,7 +177,10 @@ public class FormatChecker : IDisposable
 				{
 					// Drops every reference this wrapper holds to the COM object; any later call
 					// through it fails.
-					Marshal.FinalReleaseComObject(m_FormatChecker);
+					if (Marshal.IsComObject(m_FormatChecker))
+					{
+						Marshal.FinalReleaseComObject(m_FormatChecker);
+					}
 					m_FormatChecker = null;
 				}
 			}
