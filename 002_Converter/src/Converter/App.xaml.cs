@@ -30,7 +30,6 @@ using Meziantou.Framework;
 using System.Xml.Linq;
 using System.Reflection;
 using System.Runtime;
-using SlideIO.wrapper;
 
 namespace Converter
 {
@@ -1033,7 +1032,7 @@ namespace Converter
                             c.OutputConnection = new ServerConnection();
                         }
 
-                        c.OutputConnection.password = PasswordProtection.Unprotect(property.PropertyValue.ToString());
+                        c.OutputConnection.password = Common.StringProtection.Unprotect(property.PropertyValue.ToString(), out string outputPassword) ? outputPassword : string.Empty;
                         break;
 
                     case "outputsecureconnection":
@@ -1215,7 +1214,7 @@ namespace Converter
                         break;
 
                     case "ServerSideBarcodeParsingUseBarcode":
-                        c.OutputBarcodeSource = Convert.ToBoolean(property.PropertyValue) ? BarcodeSource.UseBarcodeInSlide : BarcodeSource.UseFileName;
+                        c.OutputBarcodeSource = Convert.ToBoolean(property.PropertyValue) ? BarcodeSource.BCS_BARCODE : BarcodeSource.BCS_SLIDENAME;
                         break;
 
                     case "TiledTiffFileGeneration":
@@ -1299,7 +1298,7 @@ namespace Converter
                         break;
 
                     case "DicomStowRsPassword":
-                        c.swDicomStowRsPassword = PasswordProtection.Unprotect(property.PropertyValue.ToString());
+                        c.swDicomStowRsPassword = Common.StringProtection.Unprotect(property.PropertyValue.ToString(), out string stowRsPassword) ? stowRsPassword : string.Empty;
                         break;
 
                     case "DicomStowRsSendingThreadLimit":
@@ -1931,7 +1930,7 @@ namespace Converter
                                                 string strMasterfile = array[1, j] as string;
 
                                                 object dummy = null;
-                                                formatchecker.GetInvolvedFilesOfMasterFileInDirectory(filepath, strMasterfile, iTSIndex, SlideFormat.SF_OME_TIFF, ref dummy);
+                                                formatchecker.GetInvolvedFilesOfMasterFileInDirectory(filepath, strMasterfile, iTSIndex, SlideFormat.SF_OME_TIFF, out dummy);
                                                 var involvedFiles = dummy as string[];
 
                                                 // remove duplicates
@@ -1995,7 +1994,7 @@ namespace Converter
 
                                                 int iTSIndex = (int)array[0, j];
                                                 object dummy = null;
-                                                formatchecker.GetInvolvedFilesOfMasterFileInDirectory(parentDir, strMasterfile, iTSIndex, SlideFormat.SF_OME_TIFF, ref dummy);
+                                                formatchecker.GetInvolvedFilesOfMasterFileInDirectory(parentDir, strMasterfile, iTSIndex, SlideFormat.SF_OME_TIFF, out dummy);
                                                 var involvedFiles = dummy as string[];
 
                                                 // remove duplicates

@@ -9,8 +9,8 @@ namespace Converter;
 public class CBOTOverflowEventArg:EventArgs
 {
     string _slidename;
-    SlideConverterManaged.SlideFormat _format;
-    public CBOTOverflowEventArg(string slidename, SlideConverterManaged.SlideFormat format)
+    SlideConverterManagedInterface.SlideFormat _format;
+    public CBOTOverflowEventArg(string slidename, SlideConverterManagedInterface.SlideFormat format)
     {
         _slidename = slidename;
         _format = format;
@@ -21,7 +21,7 @@ public class CBOTOverflowEventArg:EventArgs
         get { return _slidename; }
     }
 
-    public SlideConverterManaged.SlideFormat Format
+    public SlideConverterManagedInterface.SlideFormat Format
     {
         get { return _format; }
     }

@@ -6,18 +6,15 @@ using System.Windows.Documents;
 using System.Windows.Shapes;
 using System.ComponentModel;
 using CommandLine;
-using CLCHand;
 using System.Collections.Generic;
 using System.Windows.Media.Effects;
 using System.Windows.Shell;
-using SlideIO.wrapperManaged;
 using Application = System.Windows.Application;
 using ContextMenu = System.Windows.Controls.ContextMenu;
 using CheckBox = System.Windows.Controls.CheckBox;
 using Image = System.Windows.Controls.Image;
 
 using System.Runtime.CompilerServices;
-using PELMERIA.PELRITO.SlideReader;
 using SlideConverterManagedInterface;
 using Converter.XliffEnums;
 using static Converter.XliffEnums.XliffStringLocalizerEnumExtension;

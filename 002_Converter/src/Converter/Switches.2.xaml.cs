@@ -1,6 +1,3 @@
-using Converter.Core;
-using Converter.Localization;
-using Converter.Pipeline;
 using Microsoft.Extensions.Localization;
 using System;
 using System.Collections.Generic;

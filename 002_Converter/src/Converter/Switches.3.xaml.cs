@@ -9,9 +9,7 @@ using static Converter.XliffEnums.XliffStringLocalizerEnumExtension;
 using static ConverterService.ConnectionPool;
 using ClCHand.wrapper;
 using CommandLine;
-using SlideConverterDotNet;
 using System.Collections.Concurrent;
-using Converter.Enums;
 
 namespace Converter
 {

@@ -16,11 +16,6 @@ namespace Converter
     public partial class Switches : System.Windows.Window
     {
         /// <summary>
-        /// The source of the setting.
-        /// </summary>
-        public enum SettingsSource { MainWindow, Command, ExternalCallSettings, ServerLinkSettingsRX, ServerLinkSettingsDX, DirMonitoringSettings };
-
-        /// <summary>
         /// Get the selected compression rate for tiled tiff output
         /// </summary>
         /// <returns>
@@ -854,7 +849,7 @@ namespace Converter
         /// </returns>
         public bool CheckSwitchesIsOK()
         {
-            // The output destination is only validated for these sources; a MainWindow source
+            // The output destination is only validated for these sources; a ManualSettings source
             // skips this check entirely.
             if (m_eSettingsSource == SettingsSource.ExternalCallSettings ||
                 m_eSettingsSource == SettingsSource.DirMonitoringSettings ||
