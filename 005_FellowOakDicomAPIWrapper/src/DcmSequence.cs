@@ -107,9 +107,10 @@ namespace FellowOakDicomAPIWrapper
         {
             CheckState();
             Item.OnDeletedFrom(this);
-            // Items are removed from m_Items only, not from the wrapped sequence, which GetCount
-            // and the indexer read from when it exists.
+            // Items are removed from m_Items and from the wrapped sequence, which GetCount and the
+            // indexer read from when it exists.
             bool Return = m_Items.Remove(Item as DcmDataSet);
+            m_WrappedSQ?.Items.Remove(Item as DcmDataSet);
             if (Return)
                 OnSizeDecreased(Item.AccumulatedSizeChanges);
             return Return;

@@ -1,4 +1,3 @@
-using _fenlaVik.AbstarctionFW.Interfaces;
 using _fenlaVik.Interfaces;
 using FellowOakDicom;
 using FellowOakDicom.Serialization;

@@ -12,10 +12,10 @@ namespace _fenlaVik.Colors
             var b = blue / 255.0;   // B from 0 to 255
 
             // Values at or below 0.04045 use the linear segment; above it the power curve uses an
-            // exponent of 2.2.
-            r = r > 0.04045 ? Math.Pow((r + 0.055) / 1.055, 2.2) : r / 12.92;
-            g = g > 0.04045 ? Math.Pow((g + 0.055) / 1.055, 2.2) : g / 12.92;
-            b = b > 0.04045 ? Math.Pow((b + 0.055) / 1.055, 2.2) : b / 12.92;
+            // exponent of 2.4.
+            r = r > 0.04045 ? Math.Pow((r + 0.055) / 1.055, 2.4) : r / 12.92;
+            g = g > 0.04045 ? Math.Pow((g + 0.055) / 1.055, 2.4) : g / 12.92;
+            b = b > 0.04045 ? Math.Pow((b + 0.055) / 1.055, 2.4) : b / 12.92;
 
             // The result is on a 0 to 1 scale, e.g. white 255,255,255 gives Y = 1.0.
             return new CIEXYZ(r * 0.4124 + g * 0.3576 + b * 0.1805,
@@ -94,7 +94,7 @@ namespace _fenlaVik.Colors
 
             double[] rgb = new double[3];
             rgb[0] = X * 3.241 - Y * 1.5374 - Z * 0.4986;
-            rgb[1] = -X * 0.9692 + Y * 1.876 - Z * 0.0416;
+            rgb[1] = -X * 0.9692 + Y * 1.876 + Z * 0.0416;
             rgb[2] = X * 0.0556 - Y * 0.204 + Z * 1.057;
 
             for (int i = 0; i < 3; i++)

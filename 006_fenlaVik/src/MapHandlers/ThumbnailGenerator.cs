@@ -6,11 +6,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using _fenlaVik.Colors;
-using static _fenlaVik.MultiResolutionNavigationModule;
 using System.Drawing;
 using System.Drawing.Imaging;
-using fo = FellowOak.Dicom;
-using _fenlaVik.odw.codecs;
 
 namespace _fenlaVik.MapHandlers
 {
@@ -520,7 +517,7 @@ namespace _fenlaVik.MapHandlers
             // Header removal must run before the stream is rewound to position 0.
             m_Origin.RemoveJPEGHeaders(CompressedTile, out string _);
 
-            IDcmDataSet receivingDcmDataSet = __WrapperFactory.Instance.NewDcmDataSet();
+            IDcmDataSet receivingDcmDataSet = Wrapper.WrapperFactory.Instance.NewDcmDataSet();
             CompressedTile.Position = 0;
 
             throw new Exception("This code was optimized out, and should never reach this point");
