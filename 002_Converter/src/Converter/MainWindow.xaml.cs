@@ -108,6 +108,20 @@ namespace Converter
                     {
 
                        
+                        case "mrxs":
+                        case "dicom":
+                            // MRXS and DICOM slides are listed by extension alone; inputformat
+                            // holds the extensions of the chosen format.
+                            foreach (string file in getFiles(path, inputformat))
+                            {
+                                if (worker.CancellationPending)
+                                {
+                                    e.Cancel = true;
+                                    break;
+                                }
+                                list.Add(new SlideData { inputtype = FileType.FT_LOCAL, name = file, displayname = file, path = System.IO.Path.Combine(SelectedItemFullPath, file) });
+                            }
+                            break;
                         case "isyntax":
                             List <string> isyntax_files= getFiles(path, isyntax_ext);
                             try

@@ -99,5 +99,15 @@ namespace Converter.Properties
             }
             set => this[nameof(Logfolder)] = value;
         }
+
+        /// <summary>
+        /// Conversion logs older than this are deleted at start; 0 keeps them all.
+        /// </summary>
+        [UserScopedSetting, DefaultSettingValue("30")]
+        public int MaxAgeOfLogFilesInDays
+        {
+            get => (int)this[nameof(MaxAgeOfLogFilesInDays)];
+            set => this[nameof(MaxAgeOfLogFilesInDays)] = value;
+        }
     }
 }
