@@ -1,6 +1,6 @@
 // Stand-in for the fo-dicom toolkit (not served here): the DICOM tag, with value equality, the
-// numeric casts and the few dictionary tags that the wrappers, FileTarget and the STOW-RS server
-// stand-in use.
+// numeric casts and the few dictionary tags that the wrappers, FileTarget, DirectorySource and the
+// STOW-RS server stand-in use.
 using System.Collections.Generic;
 
 namespace FellowOakDicom
@@ -10,6 +10,7 @@ namespace FellowOakDicom
         // VRs of the dictionary tags below; must stay above them (static fields start in order).
         private static readonly Dictionary<uint, string> s_DictionaryVRs = new Dictionary<uint, string>();
 
+        public static readonly DicomTag ImageType = Known(0x0008, 0x0008, "CS");
         public static readonly DicomTag SOPClassUID = Known(0x0008, 0x0016, "UI");
         public static readonly DicomTag SOPInstanceUID = Known(0x0008, 0x0018, "UI");
         public static readonly DicomTag RetrieveURL = Known(0x0008, 0x1190, "UR");
@@ -18,6 +19,15 @@ namespace FellowOakDicom
         public static readonly DicomTag ReferencedSOPSequence = Known(0x0008, 0x1199, "SQ");
         public static readonly DicomTag StudyInstanceUID = Known(0x0020, 0x000D, "UI");
         public static readonly DicomTag SeriesInstanceUID = Known(0x0020, 0x000E, "UI");
+        public static readonly DicomTag NumberOfFrames = Known(0x0028, 0x0008, "IS");
+        public static readonly DicomTag Rows = Known(0x0028, 0x0010, "US");
+        public static readonly DicomTag Columns = Known(0x0028, 0x0011, "US");
+        public static readonly DicomTag TotalPixelMatrixColumns = Known(0x0048, 0x0006, "UL");
+        public static readonly DicomTag TotalPixelMatrixRows = Known(0x0048, 0x0007, "UL");
+        public static readonly DicomTag PlanePositionSlideSequence = Known(0x0048, 0x021A, "SQ");
+        public static readonly DicomTag ColumnPositionInTotalImagePixelMatrix = Known(0x0048, 0x021E, "SL");
+        public static readonly DicomTag RowPositionInTotalImagePixelMatrix = Known(0x0048, 0x021F, "SL");
+        public static readonly DicomTag PerFrameFunctionalGroupsSequence = Known(0x5200, 0x9230, "SQ");
 
         public ushort Group { get; }
         public ushort Element { get; }
