@@ -1,8 +1,10 @@
 using Microsoft.Extensions.Localization;
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using Converter.XliffEnums;
 
 
 namespace Converter
@@ -297,6 +299,8 @@ namespace Converter
 
             ComboBox Combo(ComboBox comboBox, params ComboBoxItem[] items)
             {
+                // SelectedValue is the name of the selected item, which the getters compare.
+                comboBox.SelectedValuePath = "Name";
                 foreach (ComboBoxItem item in items)
                     comboBox.Items.Add(item);
                 return comboBox;
@@ -670,6 +674,38 @@ namespace Converter
 
             borderMainWindow = new Border { Child = rootPanel };
             Content = borderMainWindow;
+
+            // Every element is named after its field, as x:Name would name it, and takes the
+            // caption of the key labelSwitches_<field> where there is one.
+            foreach (FieldInfo field in typeof(Switches).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (field.GetValue(this) is FrameworkElement element)
+                {
+                    element.Name = field.Name;
+                    if (element is TextBox textBox)
+                    {
+                        textBox.MinWidth = 250;
+                    }
+                    if (Enum.TryParse("labelSwitches_" + field.Name, out RESOURCES key))
+                    {
+                        switch (element)
+                        {
+                            case HeaderedContentControl headered:
+                                headered.Header = T(key);
+                                break;
+                            case ContentControl control:
+                                control.Content = T(key);
+                                break;
+                            case TextBlock textBlock:
+                                textBlock.Text = T(key);
+                                break;
+                        }
+                    }
+                }
+            }
+            dicomsubtypeTiledFull.Content = T(RESOURCES.labelPropertyDicomSubtypeTiledFull);
+            dicomsubtypeTiledSparseNormal.Content = T(RESOURCES.labelPropertyDicomSubtypeTiledSparseNormal);
+            dicomsubtypeTiledSparseMorton.Content = T(RESOURCES.labelPropertyDicomSubtypeTiledSparseMorton);
         }
     }
 }
