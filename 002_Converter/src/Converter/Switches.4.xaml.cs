@@ -525,8 +525,6 @@ namespace Converter
             errorSwitchText.Text = error == null ? string.Empty : T(error.Value);
         }
 
-        private static bool SlideIsDirectory => !Properties.Settings.Default.OmeTiffMultipleSlidesInDirectories;
-
         #endregion
 
         #region helpers of Window_Loaded
@@ -883,6 +881,7 @@ namespace Converter
             {
                 return;
             }
+            MainWindow owner = (MainWindow)Owner;
             List<Command> commands = new List<Command>();
             foreach (SlideData slide in m_listSlides ?? new List<SlideData>())
             {
@@ -894,14 +893,13 @@ namespace Converter
                 cmd.ProgressText = App.returnStatusText(ConvertStatus.Queued);
                 cmd.finishedsuccess = false;
                 WriteSwitches(cmd);
-                if (!App.ResolveOutput(cmd, SlideIsDirectory).Item1)
+                if (!App.ResolveOutput(cmd, owner.SlideIsDirectory).Item1)
                 {
                     ShowError(RESOURCES.labelSwitchesErrorOutput);
                     return;
                 }
                 commands.Add(cmd);
             }
-            MainWindow owner = (MainWindow)Owner;
             foreach (Command cmd in commands)
             {
                 cmd.ID = owner.OrderNumber;
@@ -922,7 +920,7 @@ namespace Converter
             if (m_eSettingsSource == SettingsSource.Command)
             {
                 WriteSwitches(m_cmdSelected);
-                if (!App.ResolveOutput(m_cmdSelected, SlideIsDirectory).Item1)
+                if (!App.ResolveOutput(m_cmdSelected, ((MainWindow)Owner).SlideIsDirectory).Item1)
                 {
                     ShowError(RESOURCES.labelSwitchesErrorOutput);
                     return;
