@@ -56,9 +56,7 @@ namespace FellowOakDicomAPIWrapper
                 DS.AddParent(this);
                 OnSizeIncreased(DS.AccumulatedSizeChanges);
 
-                // The counter rises only when the getter does not set DontStore, whatever the
-                // flag's name suggests.
-                if (!DontStore)
+                if (DontStore)
                     m_NotStoredCount++;
 
                 yield return DS;
@@ -86,7 +84,7 @@ namespace FellowOakDicomAPIWrapper
                     DS.AddParent(this);
                     OnSizeIncreased(DS.AccumulatedSizeChanges);
 
-                    if (!DontStore)
+                    if (DontStore)
                         m_NotStoredCount++;
 
                     // Unlike GetEnumerator, this path also puts the item into the wrapped fo-dicom
@@ -118,7 +116,7 @@ namespace FellowOakDicomAPIWrapper
                         yield break;
                     }
 
-                    if (!DontStore)
+                    if (DontStore)
                         m_NotStoredCount++;
 
                     // Negative identifiers become an empty string instead of a number.

@@ -96,9 +96,9 @@ namespace FellowOakDicomAPIWrapper
             if (!Deep)
                 return this.MemberwiseClone();
 
-            // The new DcmSequence is given the same DicomSequence instance, so the wrapped items
-            // are shared. Only m_Items is copied deeply.
-            DcmSequence Return = new DcmSequence(m_WrappedSQ);
+            // The new DcmSequence wraps a new DicomSequence of the same tag, and m_Items is copied
+            // deeply into it.
+            DcmSequence Return = new DcmSequence((Keyword)(int)(uint)m_WrappedSQ.Tag);
             DeepCopyTo(Return);
             return Return;
         }
@@ -232,9 +232,9 @@ namespace FellowOakDicomAPIWrapper
 
         protected internal void DeepCopyTo(DcmSequence NewSequence)
         {
-            NewSequence.OverEstimatedSize = this.OverEstimatedSize;
             foreach (DcmDataSet ds in m_Items)
                 NewSequence.Add(ds, true);
+            NewSequence.OverEstimatedSize = this.OverEstimatedSize;
         }
         #endregion
 

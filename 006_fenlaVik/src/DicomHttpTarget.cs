@@ -459,9 +459,6 @@ namespace _fenlaVik
         private static void CleanStaticMembers()
         {
             ConversionEnded = false;
-            // Clearing the callback means progress stops after any cleanup until a new target
-            // supplies one.
-            ms_SendingProgressCallback = null;
             _summSize = 0;
             _summSent = 0;
         }

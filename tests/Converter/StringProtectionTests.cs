@@ -19,7 +19,8 @@ public class StringProtectionTests
         // Base64, but not protected data: refused with an empty result.
         Assert.False(StringProtection.Unprotect(Convert.ToBase64String(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }), out string plain));
         Assert.Equal("", plain);
-        // Not Base64 at all: the decoding throws before the protection is tried.
-        Assert.Throws<FormatException>(() => StringProtection.Unprotect("not base64!", out _));
+        // Not Base64 at all (e.g. a password stored in plain text): refused too.
+        Assert.False(StringProtection.Unprotect("not base64!", out plain));
+        Assert.Equal("", plain);
     }
 }

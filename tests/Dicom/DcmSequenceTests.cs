@@ -73,7 +73,7 @@ public class DcmSequenceTests
         ItemGetterCallbackType getter = (bool isFirst, out bool dontStore, out bool isConcatLimit) =>
         {
             firsts.Add(isFirst);
-            dontStore = false;
+            dontStore = true;
             isConcatLimit = firsts.Count == 3;
             return Item("1.2.3." + firsts.Count);
         };

@@ -388,10 +388,8 @@ namespace Converter
                 }
                 else
                 {
-                    // The folder box is reset to grey even before it is known whether the
-                    // direct-folder option is on, so a stale red border is cleared when that
-                    // option is off.
-                    ColorDefault(txtOutputServerFolder);
+                    // The server box is filled in, so a stale red border is cleared.
+                    ColorDefault(txtOutputServer);
                     if (chbxServerDirectFolder.IsChecked.GetValueOrDefault())
                     {
                         if (txtOutputServerFolder.Text == string.Empty)
@@ -596,14 +594,14 @@ namespace Converter
             int iTemp;
             bool bIsNumber = Int32.TryParse(switchMrxsCompressionRate.Text, out iTemp);
             // Non-numeric text in a disabled field falls through with iTemp 0, which is inside
-            // 0–100 and so passes.
+            // -2–100 and so passes.
             if (!bIsNumber && switchMrxsCompressionRate.IsEnabled)
             {
                 ColorRed(switchMrxsCompressionRate);
                 groupboxMrxsCompression.IsExpanded = true;
                 bHasError = true;
             }
-            else if (iTemp > 100 || iTemp < 0)
+            else if (iTemp > 100 || iTemp < -2)
             {
                 ColorRed(switchMrxsCompressionRate);
                 groupboxMrxsCompression.IsExpanded = true;

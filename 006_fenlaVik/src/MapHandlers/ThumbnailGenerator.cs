@@ -349,9 +349,8 @@ namespace _fenlaVik.MapHandlers
                 {
                     for (int y = 0; y < tile.Height && i + y < Thumbnail.Height; y++)
                     {
-                        // Walks the source stride in bytes, so any row padding of the tile is
-                        // copied too as long as it fits inside the thumbnail row.
-                        for (int x = 0; x < tileBmpData.Stride && j + x < (Thumbnail.Width * bpp); x++)
+                        // Walks the row's pixel bytes, so the tile's row padding is not copied.
+                        for (int x = 0; x < tile.Width * bpp && j + x < (Thumbnail.Width * bpp); x++)
                         {
                             if (usingSegmentedPalette)
                             {

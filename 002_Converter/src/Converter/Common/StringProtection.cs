@@ -34,11 +34,9 @@ public class StringProtection
 	}
 	public static bool Unprotect(string str, out string unprotectedStr)
 	{
-		// Outside the try, so malformed Base64 throws FormatException instead of returning false.
-		byte[] protectedData = Convert.FromBase64String(str);
-
 		try
 		{
+			byte[] protectedData = Convert.FromBase64String(str);
 			unprotectedStr = Encoding.ASCII.GetString(ProtectedData.Unprotect(protectedData, s_aditionalEntropy, DataProtectionScope.CurrentUser));
 		}
 		catch

@@ -24,8 +24,8 @@ namespace _calvoNor.Localization.Xliff.Xaml
         private void App_AppCultureOverridePropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
             // Any change reported by the culture source re-raises Translation, whichever property
-            // it names. The original sender is passed through.
-            PropertyChanged?.Invoke(sender, new PropertyChangedEventArgs(nameof(Translation)));
+            // it names.
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Translation)));
         }
 
         /// <summary>
