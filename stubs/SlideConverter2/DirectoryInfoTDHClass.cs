@@ -47,8 +47,9 @@ namespace SlideConverter2.wrapper
             string extension = Path.GetExtension(path).ToLowerInvariant();
             if (extension == ".mrxs")
             {
-                // the slide's data lies in a folder of the same base name beside the file
-                if (Directory.Exists(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(path)), Path.GetFileNameWithoutExtension(path))))
+                // the slide's data lies in a folder of the same base name beside the file, with its
+                // index Slidedat.ini
+                if (File.Exists(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(path)), Path.GetFileNameWithoutExtension(path), "Slidedat.ini")))
                 {
                     format = TDH_FILE_FORMAT.FF_MRXS;
                 }
@@ -110,7 +111,8 @@ namespace SlideConverter2.wrapper
         }
 
         /// <summary>
-        /// OME-TIFF only: the full paths of the master and of every file its OME-XML names.
+        /// OME-TIFF only: the full paths of the master and of the files that hold the planes of the
+        /// time point (the TiffData whose FirstT is the index).
         /// </summary>
         public void GetInvolvedFilesOfMasterFileInDirectory(string directory, string masterFile, int timeSeriesIndex, TDH_FILE_FORMAT format, ref object files)
         {
@@ -120,7 +122,7 @@ namespace SlideConverter2.wrapper
                 return;
             }
             XElement ome = OmeXml(Description(Path.Combine(directory, masterFile)));
-            IEnumerable<string> referenced = ome == null ? Enumerable.Empty<string>() : Named(ome, "UUID").Select(uuid => (string)uuid.Attribute("FileName"));
+            IEnumerable<string> referenced = ome == null ? Enumerable.Empty<string>() : Named(ome, "TiffData").Where(data => ((int?)data.Attribute("FirstT") ?? 0) == timeSeriesIndex).SelectMany(data => Named(data, "UUID")).Select(uuid => (string)uuid.Attribute("FileName"));
             files = new[] { masterFile }.Concat(referenced).Where(name => !string.IsNullOrEmpty(name)).Distinct().Select(name => Path.Combine(directory, name)).ToArray();
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for a DICOMweb server's STOW-RS endpoint: starts StowRsListener from the command line.
 using System;
+using System.Threading;
 
 namespace StowRsServer
 {
@@ -16,7 +17,9 @@ namespace StowRsServer
             {
                 listener.Start();
                 Console.WriteLine("STOW-RS: POST http://127.0.0.1:" + args[0] + "/<base>/studies; press Enter to stop");
-                Console.ReadLine();
+                // at the end of the input (started in the background) it serves until it is ended
+                if (Console.ReadLine() == null)
+                    Thread.Sleep(Timeout.Infinite);
             }
             return 0;
         }

@@ -1,8 +1,8 @@
 // Stand-in for a DICOMweb server's STOW-RS endpoint (PS3.18 10.5): takes POST <base>/studies with
 // multipart/related; type="application/dicom", keeps each readable instance as <SOP Instance UID>.dcm
 // in its folder and answers application/dicom+json with a ReferencedSOPSequence for what it stored
-// and a FailedSOPSequence for parts it cannot read as DICOM (status 200 when all were stored, else
-// 202). With credentials given, other Basic credentials get 401.
+// and a FailedSOPSequence for parts it cannot read as DICOM (status 200 when all were stored, 409
+// when none was, else 202). With credentials given, other Basic credentials get 401.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -106,7 +106,7 @@ namespace StowRsServer
             if (failed.Count > 0)
                 answer["00081198"] = Attribute("SQ", failed);
             byte[] json = Encoding.UTF8.GetBytes(answer.ToString());
-            response.StatusCode = failed.Count == 0 ? 200 : 202;
+            response.StatusCode = failed.Count == 0 ? 200 : referenced.Count == 0 ? 409 : 202;
             response.ContentType = "application/dicom+json";
             response.OutputStream.Write(json, 0, json.Length);
         }

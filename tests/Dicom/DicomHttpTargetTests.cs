@@ -98,8 +98,9 @@ public class DicomHttpTargetTests : IDisposable
 
         Assert.Equal(unchecked((int)0xB0000130), e.HResult);
         Assert.Equal(study, e.Message);
-        Assert.Equal(unchecked((int)0xB000012F), DicomHttpTarget.LastException.HResult);
-        Assert.Equal(new[] { refused.InstanceUID }, DicomHttpTarget.FailedtoSendSOPInstanceUIDs);
+        // nothing of the request was stored: 409 Conflict, through the HTTP status path
+        Assert.Equal(unchecked((int)0xB000012E), DicomHttpTarget.LastException.HResult);
+        Assert.StartsWith("409", DicomHttpTarget.LastException.Message);
         Assert.Equal(new[] { accepted.InstanceUID }, target.GetSuccessfullySentSOPInstanceUIDs());
     }
 

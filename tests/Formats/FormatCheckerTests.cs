@@ -139,6 +139,9 @@ public class FormatCheckerTests : IDisposable
 
         Assert.True(_checker.GetInvolvedFilesOfMasterFileInDirectory(_folder, "a.ome.tif", 1, SlideFormat.SF_OME_TIFF, out object? files));
         Assert.Equal(new[] { ome, Path.Combine(_folder, "b.ome.tif") }, (string[])files!);
+        // time point 0 lies in the master alone
+        _checker.GetInvolvedFilesOfMasterFileInDirectory(_folder, "a.ome.tif", 0, SlideFormat.SF_OME_TIFF, out files);
+        Assert.Equal(new[] { ome }, (string[])files!);
     }
 
     [Fact]

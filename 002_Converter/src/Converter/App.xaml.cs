@@ -115,6 +115,8 @@ namespace Converter
 
             Thread.CurrentThread.CurrentCulture = AppCultureOverride;
             Thread.CurrentThread.CurrentUICulture = AppCultureOverride;
+            CultureInfo.DefaultThreadCurrentCulture = AppCultureOverride;
+            CultureInfo.DefaultThreadCurrentUICulture = AppCultureOverride;
             userVersion = getUserVersion();
             buildVersion = getBuildVersion();
             copyright = getCopyright();

@@ -10,6 +10,8 @@ using System.Windows.Data;
 using System.Windows.Interop;
 using ConverterService;
 using Converter.XliffEnums;
+using Microsoft.Extensions.Localization;
+using SlideConverterManaged.XliffEnums;
 using SlideConverterManagedInterface;
 
 namespace Converter
@@ -72,6 +74,10 @@ namespace Converter
         private readonly List<BackgroundWorker> m_listBackgroundWorkers = new List<BackgroundWorker>();
         private readonly Licence m_Licence;
         /// <summary>
+        /// The texts of the conversion result codes (SHAREDRESOURCES holds their names).
+        /// </summary>
+        private readonly IStringLocalizer<SHAREDRESOURCES> m_SharedLocalizer;
+        /// <summary>
         /// The output server chosen in this window; null while none is (Switches reads it).
         /// </summary>
         internal ServerConnection m_connectionSelectedOutput;
@@ -95,8 +101,9 @@ namespace Converter
 
         private SlideFormat SelectedInputFormat => (SlideFormat)((ComboBoxItem)comboboxInputFormat.SelectedItem).Tag;
 
-        public MainWindow()
+        public MainWindow(IStringLocalizer<SHAREDRESOURCES> sharedLocalizer)
         {
+            m_SharedLocalizer = sharedLocalizer;
             InitializeComponent();
             Application.Current.MainWindow = this;
             SelectedItemFullPath = Properties.Settings.Default.LastFolder;
@@ -743,7 +750,7 @@ namespace Converter
                 cmd.ConversionHResult = nResult & 0xFFFFFFFFL;
                 if (nResult != 0)
                 {
-                    cmd.errormessage = e.Error?.Message ?? Text(RESOURCES.labelConversionResult, (ConversionResultID)cmd.ConversionHResult, cmd.ConversionHResult);
+                    cmd.errormessage = e.Error?.Message ?? Text(RESOURCES.labelConversionResult, m_SharedLocalizer[((ConversionResultID)cmd.ConversionHResult).ToString()], cmd.ConversionHResult);
                 }
                 EndConversion(cmd, nResult == 0 ? ConvertStatus.Finished : nResult > 0 ? ConvertStatus.Warning : ConvertStatus.Error, true);
                 if (m_bStarted)

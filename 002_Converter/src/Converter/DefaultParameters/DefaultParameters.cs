@@ -1,6 +1,5 @@
 using System;
 using System.Configuration;
-using System.IO;
 
 namespace Converter.DefaultParameters
 {
@@ -28,7 +27,7 @@ namespace Converter.DefaultParameters
     {
         private static readonly (string Suffix, Type Type, string Default)[] ms_Switches =
         {
-            ("outputfolder", typeof(string), Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Converted slides")),
+            ("outputfolder", typeof(string), Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments)),
             ("outputtype", typeof(int), "0"),
             ("outputserver", typeof(string), ""),
             ("outputusername", typeof(string), ""),
