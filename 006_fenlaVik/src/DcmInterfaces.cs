@@ -1,4 +1,3 @@
-using _fenlaVik.VRs;
 using System;
 using System.Collections.Generic;
 
@@ -45,41 +44,18 @@ namespace _fenlaVik.Interfaces
 
     public interface IDcmSequence : ICloneable
     {
-        void Add(IDcmDataSet Item, bool DeepCopy = false);
-        int Count { get; }
-        IDcmDataSet this[int Index] { get; }
-        object Clone(bool Deep);
-        bool Remove(IDcmDataSet Item);
-        ulong OverEstimatedSize { get; set; }
-        void Clear();
-        int GetCount();
     }
 
     public interface IDcmHugeSequence : IDcmSequence
     {
-        int InMemoryCount { get; }
-        IEnumerable<PerFrameFunctionalGroupSequence> PFEnumerator { get; }
     }
 
     public interface IDcmPrivateBlock
     {
-        bool IsCreatorFound { get; }
-        void Set(byte ElementWithinBlock, double Value, VRs.VRs VR, bool DeepCopy = false);
-        void Set<T>(byte ElementWithinBlock, T Value, VRs.VRs VR, bool DeepCopy = false);
-        bool Exists(int ElemCode);
-        T GetWithValueType<T>(int ElemCode);
-        T GetWithSingleValueType<T>(int ElemCode);
-        T Get<T>(int ElemCode);
-        T[] GetValues<T>(int ElemCode);
-        IDcmSequence GetWrappedSequence(int ElemCode);
-        void MergeTo(IDcmDataSet Target, bool DeepCopy = false);
-        Keyword GetKeyword(byte Element);
     }
 
     public interface IDcmUtilities
     {
-        IDcmDataSet ConvertJsonStringToDicom(string json, bool autoValidate = true);
-
         /// <summary>
         /// The ReferencedSOPInstanceUIDs of a STOW-RS JSON response's ReferencedSOPSequence; null
         /// when there are none or the JSON cannot be read.

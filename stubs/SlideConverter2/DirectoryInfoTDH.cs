@@ -18,15 +18,9 @@ namespace SlideConverter2.wrapper
     public enum TDH_FILE_FORMAT
     {
         FF_UNKNOWN = 0,
-        FF_NOT_IMPLEMENTED = 0,
         FF_MRXS = 1,
         FF_NDPI = 2,
-        FF_VMS = 3,
-        FF_VMU = 4,
         FF_SVS = 5,
-        FF_SIS = 6,
-        FF_ACI = 7,
-        FF_AFI = 8,
         FF_NDPIS = 9,
         FF_SIMPLE_TIFF = 10,
         FF_TIFF = 11,
@@ -34,12 +28,10 @@ namespace SlideConverter2.wrapper
         FF_PNG = 13,
         FF_BMP = 14,
         FF_JP2 = 15,
-        FF_JP2T = 16,
         FF_OME_TIFF = 17,
         FF_ROCHE = 18,
         FF_JPEGXR = 19,
         FF_DICOM = 20,
-        FF_FOLDER = 21,
         FF_ISYNTAX = 22,
     }
 

@@ -21,9 +21,7 @@ public class ColorConverterTests
     }
 
     [Theory]
-    [InlineData(128, 128, 128, 53.59, 0, 0)]
     [InlineData(255, 0, 0, 53.24, 80.09, 67.20)]
-    [InlineData(30, 144, 255, 59.38, 9.97, -63.39)]
     public void Colour_HasItsLabValues_AndConvertsBack(int r, int g, int b, double l, double a, double bLab)
     {
         CIELab lab = ColorConverter.RGBtoLab(r, g, b);

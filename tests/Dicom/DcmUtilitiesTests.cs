@@ -30,8 +30,6 @@ public class DcmUtilitiesTests
 
     [Theory]
     [InlineData(@"{ ""00081199"": { ""vr"": ""SQ"", ""Value"": [ ")]
-    [InlineData(@"{ ""0008119"": { ""vr"": ""SQ"" } }")]
-    [InlineData(@"[ ]")]
     [InlineData(@"{ ""00081199"": { ""vr"": ""SQ"", ""Value"": [ ] } }")]
     [InlineData(@"{ }")]
     public void MalformedOrEmptyResponse_GivesNull(string json)

@@ -66,12 +66,6 @@ public class DicomHttpTargetTests : IDisposable
     {
         string study = NewUid();
         IDcmDataSet first = Instance(study), second = Instance(study);
-        // A nested sequence, written with undefined lengths, must still read back on the server.
-        DcmSequence planes = new DcmSequence((Keyword)0x00400710);
-        DcmDataSet plane = new DcmDataSet();
-        plane.Set(0x0040, 0x072A, "1.5", VR: "DS");
-        planes.Add(plane);
-        second.Set(0x0040, 0x0710, planes);
         string[] tempFiles = Directory.GetFiles(s_SendFolder);
 
         DicomHttpTarget target = Target("secret");

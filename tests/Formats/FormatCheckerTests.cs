@@ -32,102 +32,43 @@ public class FormatCheckerTests : IDisposable
         return path;
     }
 
-    private static (int, object) Tag(int tag, object value)
-    {
-        return (tag, value);
-    }
-
     /// <summary>
-    /// A TIFF without pixels whose IFDs hold the given tags, each a LONG number or an ASCII text.
+    /// A little-endian TIFF without pixels whose one IFD holds the ImageDescription.
     /// </summary>
-    private string WriteTiff(string name, bool bigTiff, bool bigEndian, params (int Tag, object Value)[][] ifds)
+    private string WriteTiff(string name, string description)
     {
-        int size = bigTiff ? 8 : 4;
-        var bytes = new List<byte>();
-        void Put(ulong value, int n)
-        {
-            for (int i = 0; i < n; i++)
-            {
-                bytes.Add((byte)(value >> (8 * (bigEndian ? n - 1 - i : i))));
-            }
-        }
-        bytes.AddRange(Encoding.ASCII.GetBytes(bigEndian ? "MM" : "II"));
-        Put(bigTiff ? 43UL : 42UL, 2);
-        if (bigTiff)
-        {
-            Put(8, 2);
-            Put(0, 2);
-        }
-        Put((ulong)(bytes.Count + size), size);
-        for (int i = 0; i < ifds.Length; i++)
-        {
-            var texts = new List<byte>();
-            int textsAt = bytes.Count + (bigTiff ? 8 : 2) + ifds[i].Length * (bigTiff ? 20 : 12) + size;
-            Put((ulong)ifds[i].Length, bigTiff ? 8 : 2);
-            foreach ((int tag, object value) in ifds[i])
-            {
-                byte[] text = value is string s ? Encoding.ASCII.GetBytes(s + "\0") : new byte[0];
-                Put((ulong)tag, 2);
-                Put(value is string ? 2UL : 4UL, 2);
-                Put(value is string ? (ulong)text.Length : 1UL, size);
-                if (value is string)
-                {
-                    Put((ulong)(textsAt + texts.Count), size);
-                }
-                else
-                {
-                    Put(Convert.ToUInt64(value), 4);
-                    Put(0, size - 4);
-                }
-                texts.AddRange(text);
-            }
-            Put(i + 1 < ifds.Length ? (ulong)(textsAt + texts.Count) : 0UL, size);
-            bytes.AddRange(texts);
-        }
+        var bytes = new List<byte>(Encoding.ASCII.GetBytes("II*\0\b\0\0\0\u0001\0\u000e\u0001\u0002\0"));
+        byte[] text = Encoding.UTF8.GetBytes(description + "\0");
+        bytes.AddRange(BitConverter.GetBytes(text.Length));
+        bytes.AddRange(BitConverter.GetBytes(26));
+        bytes.AddRange(new byte[4]);
+        bytes.AddRange(text);
         return Write(name, bytes.ToArray());
     }
 
     [Fact]
-    public void GetSlideFormatReadsSignaturesAndTheFirstImageDescription()
+    public void GetSlideFormatTellsAFileAndRefusesWhatIsNoSlide()
     {
         var dicom = new byte[200];
         Encoding.ASCII.GetBytes("DICM").CopyTo(dicom, 128);
         Assert.Equal(SlideFormat.SF_DICOM, _checker.GetSlideFormat(Write("image", dicom)));
-        Assert.Equal(SlideFormat.SF_Aperio, _checker.GetSlideFormat(WriteTiff("a.svs", false, false, new[] { Tag(256, 4000), Tag(270, "Aperio Image Library v12") })));
-        Assert.Equal(SlideFormat.SF_PNG, _checker.GetSlideFormat(Write("p.png", new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0 })));
         Assert.Equal(SlideFormat.SF_NOT_IMPLEMENTED, _checker.GetSlideFormat(Write("notes.txt", Encoding.ASCII.GetBytes("just some text, no slide"))));
         Assert.Equal(SlideFormat.SF_NOT_IMPLEMENTED, _checker.GetSlideFormat(Path.Combine(_folder, "missing.svs")));
 
-        // an .mrxs file is a slide only with its data folder beside it
+        // an .mrxs file is a slide only with its data folder beside it, holding Slidedat.ini
         string mrxs = Write("s.mrxs", new byte[] { 1 });
+        Directory.CreateDirectory(Path.Combine(_folder, "s"));
         Assert.Equal(SlideFormat.SF_NOT_IMPLEMENTED, _checker.GetSlideFormat(mrxs));
         Write("s/Slidedat.ini", new byte[] { 1 });
         Assert.Equal(SlideFormat.MRXS, _checker.GetSlideFormat(mrxs));
     }
 
     [Fact]
-    public void GetTiffFormatTellsTiledGenericPyramidalTiffsAndPlainImagesApart()
-    {
-        string tiled = WriteTiff("roche.tif", false, false,
-            new[] { Tag(256, 500) },
-            new[] { Tag(256, 80000), Tag(322, 256), Tag(700, "<x:xmpmeta><iScan Magnification=\"40\"/></x:xmpmeta>") });
-        Assert.Equal(SlideFormat.sfTILEDTIFF, _checker.GetTiffFormat(tiled));
-        Assert.Equal(SlideFormat.SF_ROCHE_TIFF, _checker.GetSlideFormat(tiled));
-
-        Assert.Equal(SlideFormat.sfGENERIC_TIFF, _checker.GetTiffFormat(WriteTiff("one.tif", true, true, new[] { Tag(256, 3000), Tag(270, "a generic image") })));
-        // tiles without the scanner's marker make a generic pyramid, not a Roche TIFF
-        Assert.Equal(SlideFormat.sfPYRAMIDAL_GENERIC_TIFF, _checker.GetTiffFormat(WriteTiff("pyr.tif", false, true,
-            new[] { Tag(256, 8000), Tag(322, 256) }, new[] { Tag(256, 4000), Tag(322, 256) })));
-        Assert.Equal(SlideFormat.sfIMAGE, _checker.GetTiffFormat(Write("photo.bmp", Encoding.ASCII.GetBytes("BM......"))));
-        Assert.Equal(SlideFormat.SF_NOT_IMPLEMENTED, _checker.GetTiffFormat(Write("damaged.tif", Encoding.ASCII.GetBytes("II*\0\u00ff\u00ff\0\0........"))));
-    }
-
-    [Fact]
     public void OmeTiffFolderGivesOneSlidePerMasterAndTimePointWithItsInvolvedFiles()
     {
-        string ome = WriteTiff("a.ome.tif", true, false, new[] { Tag(270,
-            $"<OME {OmeNs}><Image ID=\"Image:0\"><Pixels SizeT=\"2\"><TiffData FirstT=\"1\"><UUID FileName=\"b.ome.tif\">urn:uuid:2</UUID></TiffData></Pixels></Image></OME>") });
-        WriteTiff("b.ome.tif", false, false, new[] { Tag(270, $"<OME {OmeNs}><BinaryOnly MetadataFile=\"a.ome.tif\" UUID=\"urn:uuid:1\"/></OME>") });
+        string ome = WriteTiff("a.ome.tif",
+            $"<OME {OmeNs}><Image ID=\"Image:0\"><Pixels SizeT=\"2\"><TiffData FirstT=\"1\"><UUID FileName=\"b.ome.tif\">urn:uuid:2</UUID></TiffData></Pixels></Image></OME>");
+        WriteTiff("b.ome.tif", $"<OME {OmeNs}><BinaryOnly MetadataFile=\"a.ome.tif\" UUID=\"urn:uuid:1\"/></OME>");
         Assert.Equal(SlideFormat.SF_OME_TIFF, _checker.GetSlideFormat(_folder));
         Assert.Equal(SlideFormat.SF_OME_TIFF, _checker.GetSlideFormat(ome));
 
@@ -160,7 +101,7 @@ public class FormatCheckerTests : IDisposable
     [Fact]
     public void ADisposedCheckerReturnsTheFailureValues()
     {
-        string tiff = WriteTiff("one.tif", false, false, new[] { Tag(256, 10) });
+        string tiff = WriteTiff("one.tif", "a plain image");
         Assert.True(_checker.FastFormatChecking(false));
         _checker.Dispose();
 

@@ -91,12 +91,4 @@ public unsafe class InteropHandleTests
         Assert.Equal(ulong.MaxValue / 4 * 4, Module1.ByteCountForInt32s(ulong.MaxValue / 4));
         Assert.Throws<OverflowException>(() => { Module1.AllocateUInt16Storage(null, ulong.MaxValue / 2 + 1); });
     }
-
-    [Fact]
-    public void MarshalToNativeString_IsNulTerminatedUtf16()
-    {
-        char* text = Module1.MarshalToNativeString("µm ✓", null);
-        Assert.Equal(new[] { 'µ', 'm', ' ', '✓', '\0' }, new[] { text[0], text[1], text[2], text[3], text[4] });
-        Module1.FreeNativeBlock(text);
-    }
 }

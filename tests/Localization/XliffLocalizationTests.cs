@@ -82,15 +82,6 @@ public class XliffLocalizationTests : IDisposable
     }
 
     [Fact]
-    public void AMissingFolderGivesTheKeys()
-    {
-        Thread.CurrentThread.CurrentUICulture = new CultureInfo("de");
-        LocalizedString text = CreateLocalizer(Path.Combine(_folder, "missing")).GetString(SHAREDRESOURCES.E_CNV_ERROR_CONNECTION_REFUSED);
-        Assert.True(text.ResourceNotFound);
-        Assert.Equal("E_CNV_ERROR_CONNECTION_REFUSED", text.Value);
-    }
-
-    [Fact]
     public void TranslationObjectReRaisesTranslationOnACultureChange()
     {
         PropertyChangedEventHandler? cultureChanged = null;

@@ -135,24 +135,23 @@ namespace Converter
                 }
                 return ServerLinkMrxsInputDX.Default;
             }
-            bool bDirMon = m_eSettingsSource == SettingsSource.DirMonitoringSettings;
             switch (m_eDefaultFormat)
             {
                 case SlideFormat.SF_HL7:
-                    return bDirMon ? DirMonMrxsInput.Default : MrxsInput.Default;
+                    return MrxsInput.Default;
                 case SlideFormat.SF_DICOM:
-                    return bDirMon ? DirMonDicomInput.Default : DicomInput.Default;
+                    return DicomInput.Default;
                 case SlideFormat.SF_ISyntax:
-                    return bDirMon ? DirMonISyntaxInput.Default : ISyntaxInput.Default;
+                    return ISyntaxInput.Default;
                 case SlideFormat.SF_Aperio:
-                    return bDirMon ? DirMonAperioInput.Default : AperioInput.Default;
+                    return AperioInput.Default;
                 case SlideFormat.SF_NanoZoomer:
                 case SlideFormat.SF_NDPIS:
-                    return bDirMon ? DirMonHamamatsuInput.Default : HamamatsuInput.Default;
+                    return HamamatsuInput.Default;
                 case SlideFormat.SF_OME_TIFF:
-                    return bDirMon ? DirMonOmeTiffInput.Default : OmeTiffInput.Default;
+                    return OmeTiffInput.Default;
                 case SlideFormat.SF_ROCHE_TIFF:
-                    return bDirMon ? DirMonRocheTiffInput.Default : RocheTiffInput.Default;
+                    return RocheTiffInput.Default;
                 case SlideFormat.SF_TIFF_SIMPLE:
                 case SlideFormat.SF_TIFF:
                 case SlideFormat.SF_JPG:
@@ -160,7 +159,7 @@ namespace Converter
                 case SlideFormat.SF_BMP:
                 case SlideFormat.SF_JP2:
                 case SlideFormat.SF_JPEG_XR:
-                    return bDirMon ? DirMonImageInput.Default : ImageInput.Default;
+                    return ImageInput.Default;
                 default:
                     return null;
             }
@@ -181,9 +180,6 @@ namespace Converter
                     break;
                 case SettingsSource.ServerLinkSettingsDX:
                     App.LoadParametersServerLinkDX(cmd);
-                    break;
-                case SettingsSource.DirMonitoringSettings:
-                    App.LoadParametersDirMonitor(cmd);
                     break;
             }
             return cmd;

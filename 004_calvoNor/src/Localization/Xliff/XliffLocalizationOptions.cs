@@ -19,32 +19,19 @@ namespace _calvoNor.Localization.Xliff
         /// </summary>
         public string XliffResourcesRelPath { get; set; } = "MultilingualResources";
 
-        internal Dictionary<Type, XliffMapping> Mappings { get; } = new Dictionary<Type, XliffMapping>();
+        /// <summary>
+        /// The xliff base name of each mapped enum type.
+        /// </summary>
+        internal Dictionary<Type, string> Mappings { get; } = new Dictionary<Type, string>();
 
         /// <summary>
         /// Maps an enum of keys to the files &lt;xliffBaseName&gt;.&lt;culture&gt;.xlf. The resx
-        /// path and the two flags are kept as given; nothing reads them yet.
+        /// path and the two flags are not used.
         /// </summary>
         public XliffLocalizationOptions AddMapping(Type enumType, string resxPath, string xliffBaseName, bool flag1, bool flag2)
         {
-            Mappings[enumType] = new XliffMapping(resxPath, xliffBaseName, flag1, flag2);
+            Mappings[enumType] = xliffBaseName;
             return this;
         }
-    }
-
-    internal sealed class XliffMapping
-    {
-        public XliffMapping(string resxPath, string xliffBaseName, bool flag1, bool flag2)
-        {
-            ResxPath = resxPath;
-            XliffBaseName = xliffBaseName;
-            Flag1 = flag1;
-            Flag2 = flag2;
-        }
-
-        public string ResxPath { get; }
-        public string XliffBaseName { get; }
-        public bool Flag1 { get; }
-        public bool Flag2 { get; }
     }
 }

@@ -24,8 +24,8 @@ namespace _calvoNor.Localization.Xliff
 
         public IStringLocalizer Create(Type resourceSource)
         {
-            _options.Mappings.TryGetValue(resourceSource, out XliffMapping? mapping);
-            return Create(mapping?.XliffBaseName ?? string.Empty);
+            _options.Mappings.TryGetValue(resourceSource, out string? xliffBaseName);
+            return Create(xliffBaseName ?? string.Empty);
         }
 
         public IStringLocalizer Create(string baseName, string location)
