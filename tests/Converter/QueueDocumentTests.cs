@@ -6,6 +6,7 @@ using Converter;
 using SlideConverterManagedInterface;
 using Xunit;
 
+[Collection("StringProtection")]
 public class QueueDocumentTests : IDisposable
 {
     private readonly string _file = Path.Combine(Path.GetTempPath(), "queue-" + Guid.NewGuid().ToString("N"), "Queue.xml");

@@ -2,6 +2,11 @@ using System;
 using Converter.Common;
 using Xunit;
 
+/// <summary>
+/// Mono creates the user's protection key at its first use; tests that protect text run one at a
+/// time, so two of them never create it at once.
+/// </summary>
+[Collection("StringProtection")]
 public class StringProtectionTests
 {
     [Fact]
