@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using _fenlaVik;
 using _fenlaVik.Interfaces;
 using _fenlaVik.Wrapper;
-using FellowOakDicomAPIWrapper;
 using StowRsServer;
 using Xunit;
 
