@@ -16,6 +16,10 @@ public class StringProtectionTests
         Assert.DoesNotContain("s3cret", protectedText);
         Assert.True(StringProtection.Unprotect(protectedText, out string plain));
         Assert.Equal("s3cret pass", plain);
+        // accented text comes back whole too
+        Assert.True(StringProtection.Protect("sécret päss", out protectedText));
+        Assert.True(StringProtection.Unprotect(protectedText, out plain));
+        Assert.Equal("sécret päss", plain);
     }
 
     [Fact]

@@ -857,7 +857,7 @@ namespace Converter
                                                     if (!res.Item1)
                                                     {
                                                         ErrorLog.ErrorLogSingleton.Instance.AddStringLogToFile(CallerInfo.GetCurrent(), "##### Failed to resolve output for external call.");
-                                                        return;
+                                                        continue;
                                                     }
 
                                                     window.AddExternalCommand(scan_command);
@@ -2186,7 +2186,6 @@ namespace Converter
 
                         if ((null != strHubIP) && (null != strHubSecure) && (null != strSessionID) && (null != strSlideID))
                         {
-                            string strDisplayPath   = App.GenerateUnresolvedServerDisplayPath(false, strHubIP, strSlideID);
                             string strUserName      = String.Empty;
                             bool bSecureConnection  = false;
 
@@ -2194,6 +2193,7 @@ namespace Converter
                             {
                                 bSecureConnection   = true;
                             }
+                            string strDisplayPath   = App.GenerateUnresolvedServerDisplayPath(bSecureConnection, strHubIP, strSlideID);
 
                             //  ignore anonymization flag for MCNX command
                             var conHandler = ConnectionPoolSingleton.Instance.AttachSession(strSessionID, strHubIP, bSecureConnection, iUtilization);
@@ -2291,9 +2291,9 @@ namespace Converter
                                             cmd.swAnonymizeSlide    = true;
                                         }
                                     }
-                                }
 
-                                return cmd;
+                                    return cmd;
+                                }
                             }
                         }
                     }
@@ -2351,8 +2351,8 @@ namespace Converter
 
         private static void UnregisterServerLink()
         {
-            Registry.ClassesRoot.DeleteSubKeyTree("mcnv");
-            Registry.ClassesRoot.DeleteSubKeyTree("mcnvdx");
+            Registry.ClassesRoot.DeleteSubKeyTree("mcnv", false);
+            Registry.ClassesRoot.DeleteSubKeyTree("mcnvdx", false);
             App.PerformedRegOrUnregServerAction = true;
         }
 
@@ -2788,7 +2788,7 @@ namespace Converter
             olistKeyValuePairs  = new List<Tuple<string, string>>();
 
             // Protocol separation
-            string[]    strSplits       = strLink.Split(':');
+            string[]    strSplits       = strLink.Split(new[] { ':' }, 2);
             if (strSplits.Length > 2)
             {
                 return false;

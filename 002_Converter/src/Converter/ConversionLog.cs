@@ -169,8 +169,8 @@ namespace Converter
                     return false;
                 }
             }
-            // Only a successful save updates the remembered file name that the rollover check in
-            // AddConversionLog compares against.
+            // A successful save, like the rollover in AddConversionLog, updates the remembered file
+            // name that the rollover check compares against.
             ms_strLastFileName = strFileFullPath;
             return true;
         }
@@ -214,6 +214,7 @@ namespace Converter
                 Save(ms_strLastFileName);
                 ms_Document = new XDocument();
                 ms_Document.Add(new XElement(CONVERSION));
+                ms_strLastFileName = FileName;
             }
 
             XElement xlist = ms_Document.Element(CONVERSION);

@@ -132,7 +132,7 @@ namespace Converter
                     radioDeleteInputIfSuccessOrWarning.IsChecked = true;
                 }
 
-                if (m_cmdSelected.InputSlide.utilization == 1)
+                if (m_cmdSelected.InputSlide?.utilization == 1)
                 {
                     groupboxActionForManualInput.Visibility = System.Windows.Visibility.Collapsed;
                     // A client already attached to the command's input connection is preferred;

@@ -406,13 +406,15 @@ namespace Converter
             }
             else if (chbxDicomServerOutput.IsChecked.GetValueOrDefault())
             {
-                // The DICOM branches only ever mark errors; they never reset the border to grey
-                // once the text is filled in.
                 if (txtDicomOutputServer.Text == string.Empty)
                 {
                     groupboxOutputFolder.IsExpanded = true;
                     ColorRed(txtDicomOutputServer);
                     bHasError = true;
+                }
+                else
+                {
+                    ColorDefault(txtDicomOutputServer);
                 }
             }
             else if (chbxDicomServerOutputStowRS.IsChecked.GetValueOrDefault())
@@ -422,6 +424,10 @@ namespace Converter
                     groupboxOutputFolder.IsExpanded = true;
                     ColorRed(txtDicomOutputServerStowRS);
                     bHasError = true;
+                }
+                else
+                {
+                    ColorDefault(txtDicomOutputServerStowRS);
                 }
             }
 
@@ -494,8 +500,8 @@ namespace Converter
             bool bHasError = false;
             int iTemp;
             // TryParse leaves iTemp at 0 when parsing fails. If the field is disabled, or
-            // compression is off, the range checks below then test 0. That passes the 0–100 range
-            // but fails the 1–100 range used for type 3.
+            // compression is off, the 0–100 range below then tests 0 and passes; the 1–100 range
+            // of type 3 is only checked for a number.
             bool bIsNumber = Int32.TryParse(getTiffCompressionRateProperty(), out iTemp);
             // Compression type 3 requires a rate of 1–100; every other type allows 0–100.
             if (!bIsNumber && getTiffCompressionProperty() && switchTiffCompressionRate.IsEnabled)
@@ -504,7 +510,7 @@ namespace Converter
                 groupboxTiffCompression.IsExpanded = true;
                 bHasError = true;
             }
-            else if(getTiffCompressionTypeProperty() == 3)
+            else if(bIsNumber && getTiffCompressionTypeProperty() == 3)
             {
                 if (iTemp > 100 || iTemp < 1)
                 {
@@ -546,14 +552,16 @@ namespace Converter
             int iTemp;
             bool bIsNumber = Int32.TryParse(getTiledTiffCompressionRateProperty(), out iTemp);
             // Unlike the tiff check, this does not depend on a compression checkbox. Only the
-            // field being enabled decides whether non-numeric text is an error.
+            // field being enabled decides whether non-numeric text is an error; in a disabled
+            // field it tests as 0 in the 0–100 range, as type 0's 1–100 range is only checked
+            // for a number.
             if (!bIsNumber && switchTiledTiffCompressionRate.IsEnabled) //Text is not a number && If it is active state
             {
                 ColorRed(switchTiledTiffCompressionRate);
                 groupboxTiledTiffCompression.IsExpanded = true;
                 bHasError = true;
             }
-            else if (getTiledTiffCompressionTypeProperty() == 0)
+            else if (bIsNumber && getTiledTiffCompressionTypeProperty() == 0)
             {
                 if (iTemp > 100 || iTemp < 1)
                 {

@@ -17,9 +17,7 @@ public class StringProtection
 
 	public static bool Protect(string str, out string protectedStr)
 	{
-		// ASCII encoding turns any non-ASCII character into '?', so such strings do not
-		// round-trip.
-		byte[] array = Encoding.ASCII.GetBytes(str);
+		byte[] array = Encoding.UTF8.GetBytes(str);
 
 		try
 		{
@@ -37,7 +35,7 @@ public class StringProtection
 		try
 		{
 			byte[] protectedData = Convert.FromBase64String(str);
-			unprotectedStr = Encoding.ASCII.GetString(ProtectedData.Unprotect(protectedData, s_aditionalEntropy, DataProtectionScope.CurrentUser));
+			unprotectedStr = Encoding.UTF8.GetString(ProtectedData.Unprotect(protectedData, s_aditionalEntropy, DataProtectionScope.CurrentUser));
 		}
 		catch
 		{
