@@ -87,14 +87,16 @@ public class XliffLocalizationTests : IDisposable
         PropertyChangedEventHandler? cultureChanged = null;
         var translation = new XamlTranslationObject<SHAREDRESOURCES>(h => cultureChanged += h, CreateLocalizer(_folder), SHAREDRESOURCES.E_CNV_ERROR_CANNOT_OPEN_SLIDE, "x.svs");
         string? raised = null;
-        translation.PropertyChanged += (s, e) => raised = e.PropertyName;
+        object? sender = null;
+        translation.PropertyChanged += (s, e) => { sender = s; raised = e.PropertyName; };
 
         Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
         Assert.Equal("E_CNV_ERROR_CANNOT_OPEN_SLIDE", translation.Translation);
         Thread.CurrentThread.CurrentUICulture = new CultureInfo("de");
-        cultureChanged!(null, new PropertyChangedEventArgs("AppCultureOverride"));
+        cultureChanged!(new object(), new PropertyChangedEventArgs("AppCultureOverride"));
 
         Assert.Equal("Translation", raised);
+        Assert.Same(translation, sender);
         Assert.Equal("Kann x.svs nicht öffnen", translation.Translation);
     }
 }
