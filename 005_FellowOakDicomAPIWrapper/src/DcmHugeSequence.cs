@@ -84,12 +84,12 @@ namespace FellowOakDicomAPIWrapper
                     DS.AddParent(this);
                     OnSizeIncreased(DS.AccumulatedSizeChanges);
 
+                    // Unlike GetEnumerator, this path also puts a kept item into the wrapped
+                    // fo-dicom sequence, so those items stay in memory.
                     if (DontStore)
                         m_NotStoredCount++;
-
-                    // Unlike GetEnumerator, this path also puts the item into the wrapped fo-dicom
-                    // sequence, so those items stay in memory.
-                    AddToInternalSequence(DS);
+                    else
+                        AddToInternalSequence(DS);
 
                     yield return DS;
                 }

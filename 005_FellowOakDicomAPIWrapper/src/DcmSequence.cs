@@ -106,6 +106,10 @@ namespace FellowOakDicomAPIWrapper
         public bool Remove(IDcmDataSet Item)
         {
             CheckState();
+            // The indexer hands out new wrappers, so the stored wrapper of the same fo-dicom
+            // dataset is the one removed.
+            DicomDataset Wrapped = Item as DcmDataSet;
+            Item = m_Items.Find(ds => (DicomDataset)ds == Wrapped) ?? Item;
             Item.OnDeletedFrom(this);
             // Items are removed from m_Items and from the wrapped sequence, which GetCount and the
             // indexer read from when it exists.
@@ -197,12 +201,14 @@ namespace FellowOakDicomAPIWrapper
         {
             if (m_WrappedSQ != null)
                 m_WrappedSQ.Items.Clear();
-            else
+
+            // The local items go too, and each stops passing its size changes to this sequence.
+            for (int i = m_Items.Count - 1; i >= 0; i--)
             {
-                for (int i = GetCount() - 1; i >= 0; i--)
-                    m_Items.RemoveAt(i);
-                m_Items.Clear();
+                m_Items[i].OnDeletedFrom(this);
+                m_Items.RemoveAt(i);
             }
+            m_Items.Clear();
 
             // Passes on to the parents everything except the fixed overhead, then resets to the
             // overhead. For example 1016 bytes becomes 16, and parents shrink by 1000.

@@ -59,21 +59,39 @@ public class DcmSequenceTests
         Assert.Equal("1.2.3.2", sequence[1].InstanceUID);
         Assert.Equal(sequence.OverEstimatedSize, parent.AccumulatedSizeChanges);
 
+        // A deep copy gets its own items; the original keeps its two.
+        Assert.Equal(2, ((DcmSequence)sequence.Clone(true)).Count);
+        Assert.Equal(2, sequence.Count);
+
+        // An item taken through the indexer is found and removed, with its size.
+        ulong before = sequence.OverEstimatedSize;
+        IDcmDataSet first = sequence[0];
+        Assert.True(sequence.Remove(first));
+        Assert.Equal(1, sequence.Count);
+        Assert.Equal(before - first.AccumulatedSizeChanges, sequence.OverEstimatedSize);
+
+        DcmDataSet kept = Item("1.2.3.3");
+        sequence.Add(kept);
         sequence.Clear();
 
         Assert.Equal(0, sequence.Count);
         Assert.Equal(16ul, sequence.OverEstimatedSize);
         Assert.Equal(16ul, parent.AccumulatedSizeChanges);
+        // The cleared items are gone from copies, and no longer change the sequence's size.
+        Assert.Equal(0, ((DcmSequence)sequence.Clone(true)).Count);
+        kept.Set(0x0040, 0x072A, "1.5", VR: "DS");
+        Assert.Equal(16ul, sequence.OverEstimatedSize);
     }
 
     [Fact]
     public void HugeSequence_PullsItemsFromTheGetter_UpToTheConcatenationLimit()
     {
         List<bool> firsts = new List<bool>();
+        bool keep = false;
         ItemGetterCallbackType getter = (bool isFirst, out bool dontStore, out bool isConcatLimit) =>
         {
             firsts.Add(isFirst);
-            dontStore = true;
+            dontStore = !keep;
             isConcatLimit = firsts.Count == 3;
             return Item("1.2.3." + firsts.Count);
         };
@@ -88,6 +106,21 @@ public class DcmSequenceTests
         Assert.Equal(3, sequence.Count);
         Assert.Equal(0, sequence.InMemoryCount);
         Assert.Throws<ArgumentException>(() => sequence[0]);
+
+        // Items the getter keeps are stored once and counted once.
+        firsts.Clear();
+        keep = true;
+        DcmHugeSequence kept = new DcmHugeSequence(getter, SharedFunctionalGroupsSequence);
+        Assert.Equal(3, kept.MyEnumerator.Count());
+        Assert.Equal(3, kept.Count);
+        Assert.Equal(3, kept.InMemoryCount);
+        // and those it does not keep are counted once, outside memory
+        firsts.Clear();
+        keep = false;
+        DcmHugeSequence dropped = new DcmHugeSequence(getter, SharedFunctionalGroupsSequence);
+        Assert.Equal(3, dropped.MyEnumerator.Count());
+        Assert.Equal(3, dropped.Count);
+        Assert.Equal(0, dropped.InMemoryCount);
     }
 
     [Fact]
