@@ -221,10 +221,12 @@ namespace _fenlaVik
                 // LastException.
                 UploadFile(Uri + "/studies", ImagePath, Data.InstanceUID, Username, Password).Wait();               
             }
-            catch
+            catch (Exception exc)
             {
                 CleanUp();
                 CleanStaticMembers();
+                // A failure before the upload, e.g. while writing the temp file, fails the study too.
+                LastException = exc;
             }
             if (LastException != null)
             {

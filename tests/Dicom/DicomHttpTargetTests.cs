@@ -112,6 +112,17 @@ public class DicomHttpTargetTests : IDisposable
     }
 
     [Fact]
+    public void Write_OfAnInstanceThatCannotBeWritten_ThrowsTheWriteError()
+    {
+        string[] tempFiles = Directory.GetFiles(s_SendFolder);
+        IDcmDataSet unwritable = Instance(NewUid());
+        unwritable.Set(0x0028, 0x0010, "many", VR: "US");
+        Assert.Throws<FormatException>(() => Target("secret").Write(unwritable, 0, ExplicitVRLittleEndian));
+        foreach (string partial in Directory.GetFiles(s_SendFolder).Except(tempFiles))
+            File.Delete(partial);
+    }
+
+    [Fact]
     public void GetValuesFromXmlResponse_ReadsTheValuesOfOneSequence()
     {
         string xml = "<NativeDicomModel xmlns=\"http://dicom.nema.org/PS3.19/models/NativeDICOM\">"

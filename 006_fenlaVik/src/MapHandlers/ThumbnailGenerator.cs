@@ -61,7 +61,7 @@ namespace _fenlaVik.MapHandlers
 
         internal void Dispose()
         {
-            Thumbnail.Dispose();
+            Thumbnail?.Dispose();
         }
 
         internal void AddOriginMetadata(FrameReference FrameReference)
@@ -366,6 +366,9 @@ namespace _fenlaVik.MapHandlers
 
                 tile.UnlockBits(tileBmpData);
             }
+            // The using above releases a tile it drew as it is; an indexed tile was drawn into a
+            // copy, so the decoded tile itself is released here.
+            CurrentTileBitmap.Dispose();
         }
 
         /// <summary>
@@ -444,7 +447,7 @@ namespace _fenlaVik.MapHandlers
                 // Make the Bitmap color white
                 using (var graphics = Graphics.FromImage(Thumbnail))
                 {
-                    graphics.FillRectangle(new SolidBrush(Color.White), 0, 0, Thumbnail.Width, Thumbnail.Height);
+                    graphics.FillRectangle(Brushes.White, 0, 0, Thumbnail.Width, Thumbnail.Height);
                 }
             }
 
