@@ -107,20 +107,16 @@ public class DcmSequenceTests
         Assert.Equal(0, sequence.InMemoryCount);
         Assert.Throws<ArgumentException>(() => sequence[0]);
 
-        // Items the getter keeps are stored once and counted once.
-        firsts.Clear();
-        keep = true;
-        DcmHugeSequence kept = new DcmHugeSequence(getter, SharedFunctionalGroupsSequence);
-        Assert.Equal(3, kept.MyEnumerator.Count());
-        Assert.Equal(3, kept.Count);
-        Assert.Equal(3, kept.InMemoryCount);
-        // and those it does not keep are counted once, outside memory
-        firsts.Clear();
-        keep = false;
-        DcmHugeSequence dropped = new DcmHugeSequence(getter, SharedFunctionalGroupsSequence);
-        Assert.Equal(3, dropped.MyEnumerator.Count());
-        Assert.Equal(3, dropped.Count);
-        Assert.Equal(0, dropped.InMemoryCount);
+        // Through MyEnumerator, items the getter keeps are stored, the others only counted; each once.
+        foreach (bool storing in new[] { true, false })
+        {
+            firsts.Clear();
+            keep = storing;
+            DcmHugeSequence pulled = new DcmHugeSequence(getter, SharedFunctionalGroupsSequence);
+            Assert.Equal(3, pulled.MyEnumerator.Count());
+            Assert.Equal(3, pulled.Count);
+            Assert.Equal(storing ? 3 : 0, pulled.InMemoryCount);
+        }
     }
 
     [Fact]

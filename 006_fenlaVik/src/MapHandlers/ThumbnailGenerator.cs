@@ -366,8 +366,8 @@ namespace _fenlaVik.MapHandlers
 
                 tile.UnlockBits(tileBmpData);
             }
-            // The using above releases a tile it drew as it is; an indexed tile was drawn into a
-            // copy, so the decoded tile itself is released here.
+            // The using above released a non-indexed tile; an indexed one was drawn into a copy,
+            // so it is released here.
             CurrentTileBitmap.Dispose();
         }
 
