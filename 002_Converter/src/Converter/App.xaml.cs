@@ -38,7 +38,7 @@ namespace Converter
     /// </summary>
     public partial class App : Application, IDisposable
     {
-        private static bool _runningInWpfDesigned = new string[] { "xdesproc", "devenv", "wpfsurface" }.Contains(Process.GetCurrentProcess().ProcessName.ToLower().Trim());
+        private static bool _runningInWpfDesigner = new string[] { "xdesproc", "devenv", "wpfsurface" }.Contains(Process.GetCurrentProcess().ProcessName.ToLower().Trim());
 
         private static CultureInfo _appCultureOverride;
 
@@ -87,7 +87,7 @@ namespace Converter
         static App()
         {
             AddRegFreeComManagedWrapperPathResolver();
-            if (_runningInWpfDesigned)
+            if (_runningInWpfDesigner)
             {
                 var services = new ServiceCollection();
                 ConfigureServices(services);
@@ -143,7 +143,7 @@ namespace Converter
         {
             var exeFilePath = Process.GetCurrentProcess().MainModule.FileName;
             List<string> privatePathList;
-            if (!_runningInWpfDesigned)
+            if (!_runningInWpfDesigner)
             {
                 XDocument xmlContent = XDocument.Load(exeFilePath + ".config");
                 privatePathList = xmlContent?
@@ -773,7 +773,7 @@ namespace Converter
                                                     }
 
                                                     tma_command.OutputFormat = (SlideFormat)Converter.DefaultParameters.MrxsInput.Default.MrxsInput_outputformat;
-                                                    tma_command.swActionForInputSlideOfFinishedConversions = 0; // DO NOTHING
+                                                    tma_command.swActionForInputSlideOfFinishedConversions = (int)SourcePostConversionAction.NoAction;
 
                                                     if (outputSlides[i] == null)
                                                     {
@@ -793,23 +793,23 @@ namespace Converter
                                                             tma_command.ProgressText = returnStatusText(ConvertStatus.NotConnected);
                                                         }
 
-                                                        SlideData sdOutputFirst = outputSlides[i];
+                                                        SlideData sdOutput = outputSlides[i];
                                                         tma_command.OutputType = FileType.FT_CC_SERVER;
                                                         tma_command.OutputServerFolderType = ServerFolderType.SFT_CCFOLDER;
                                                         tma_command.OutputServerFolder = new FolderData
                                                         {
-                                                            servername = sdOutputFirst.servername,
+                                                            servername = sdOutput.servername,
                                                             username = username_destination,
-                                                            secureconnection = sdOutputFirst.secureconnection,
-                                                            sessionid = sdOutputFirst.sessionid,
-                                                            utilization = sdOutputFirst.utilization,
-                                                            id = sdOutputFirst.id,
+                                                            secureconnection = sdOutput.secureconnection,
+                                                            sessionid = sdOutput.sessionid,
+                                                            utilization = sdOutput.utilization,
+                                                            id = sdOutput.id,
                                                         };
-                                                        tma_command.OutputSlide = sdOutputFirst;
+                                                        tma_command.OutputSlide = sdOutput;
                                                         tma_command.OutputFolder = GenerateUnresolvedServerDisplayPath(
-                                                            sdOutputFirst.secureconnection,
-                                                            sdOutputFirst.servername,
-                                                            sdOutputFirst.id);
+                                                            sdOutput.secureconnection,
+                                                            sdOutput.servername,
+                                                            sdOutput.id);
                                                         tma_command.OutputFile = tma_command.OutputFolder;
                                                     }
 
@@ -935,8 +935,7 @@ namespace Converter
                             {
                                 if (cmd != null)
                                 {
-                                    List<Tuple<string, string, bool>> quardruples = new List<Tuple<string, string, bool>>();
-                                    window.AttachServers(cmd, quardruples);
+                                    window.AttachServers(cmd, new List<Tuple<string, string, bool>>());
                                     window.AddExternalCommand(cmd);
                                     window.RefreshSwitchDelete(cmd);
                                 }
@@ -959,7 +958,7 @@ namespace Converter
         }
 
         #region IDisposable Support
-        private bool disposedValue = false; // Biphehlt f√ºr √ºberfl√ºssige Aufrufe.
+        private bool disposedValue = false; // Biphehlt für überflüssige Aufrufe.
 
         /// <summary>
         /// @brief Method to dispose the dll library by f.e. closing connections.
@@ -1066,23 +1065,20 @@ namespace Converter
                     case "hamamatsubrightness":
                         {
                             //"-0,3"
-                            double dValue = Convert.ToDouble(property.PropertyValue.ToString().Replace(",", "."), CultureInfo.InvariantCulture);
-                            c.swHamaBrightness = dValue;
+                            c.swHamaBrightness = Convert.ToDouble(property.PropertyValue.ToString().Replace(",", "."), CultureInfo.InvariantCulture);
                             break;
                         }
 
                     case "hamamatsucontrast":
                         {
-                            double dValue = Convert.ToDouble(property.PropertyValue.ToString().Replace(",", "."), CultureInfo.InvariantCulture);
-                            c.swHamaContrast = dValue;
+                            c.swHamaContrast = Convert.ToDouble(property.PropertyValue.ToString().Replace(",", "."), CultureInfo.InvariantCulture);
                             break;
                         }
 
                     case "hamamatsugamma":
                         {
                             //1.000000"
-                            double dValue = Convert.ToDouble(property.PropertyValue.ToString().Replace(",", "."), CultureInfo.InvariantCulture);
-                            c.swHamaGamma = dValue;
+                            c.swHamaGamma = Convert.ToDouble(property.PropertyValue.ToString().Replace(",", "."), CultureInfo.InvariantCulture);
                             break;
                         }
 
@@ -1387,7 +1383,7 @@ namespace Converter
 
                     foreach (XmlNode slide in doc.GetElementsByTagName("slide"))
                     {
-                        List<SlideData> noOutputSlides = new List<SlideData>();
+                        List<SlideData> inputSlides = new List<SlideData>();
                         List<string> outputFolders = new List<string>();
                         List<string> outputFiles = new List<string>();
                         List<SlideFormat> outputSlideFormats = new List<SlideFormat>();
@@ -1423,44 +1419,44 @@ namespace Converter
                                 bool haveShape = false;
                                 bool haveOutput = false;
 
-                                foreach (XmlNode node2 in node.ChildNodes)
+                                foreach (XmlNode childNode in node.ChildNodes)
                                 {
-                                    if (node2.Name == "shape" && haveShape == false)
+                                    if (childNode.Name == "shape" && haveShape == false)
                                     {
                                         haveShape = true;
 
-                                        if (node2.Attributes["type"].Value == "polygon")
+                                        if (childNode.Attributes["type"].Value == "polygon")
                                         {
-                                            var bla = node2.InnerText.Split(',');
-                                            var xcoords = new long[bla.Length];
-                                            var ycoords = new long[bla.Length];
+                                            var points = childNode.InnerText.Split(',');
+                                            var xcoords = new long[points.Length];
+                                            var ycoords = new long[points.Length];
 
-                                            for (int i = 0; i < bla.Length; ++i)
+                                            for (int i = 0; i < points.Length; ++i)
                                             {
-                                                double dxValue = Double.Parse(bla[i].Trim().Split(' ')[0].Trim(), CultureInfo.InvariantCulture);
+                                                double dxValue = Double.Parse(points[i].Trim().Split(' ')[0].Trim(), CultureInfo.InvariantCulture);
                                                 xcoords[i] = Int64.Parse(Math.Floor(dxValue).ToString());
 
-                                                double dyValue = Double.Parse(bla[i].Trim().Split(' ')[1].Trim(), CultureInfo.InvariantCulture);
+                                                double dyValue = Double.Parse(points[i].Trim().Split(' ')[1].Trim(), CultureInfo.InvariantCulture);
                                                 ycoords[i] = Int64.Parse(Math.Floor(dyValue).ToString());
                                             }
 
-                                            var coords = new long[2 * bla.Length];
+                                            var coords = new long[2 * points.Length];
                                             xcoords.CopyTo(coords, 0);
                                             ycoords.CopyTo(coords, xcoords.Length);
 
                                             ad.type = AnnotationType.POLYGON;
                                             ad.annotationcoords = coords;
                                         }
-                                        else if (node2.Attributes["type"].Value == "circle")
+                                        else if (childNode.Attributes["type"].Value == "circle")
                                         {
-                                            double dxValue = Math.Floor(Double.Parse(node2.Attributes["x"].Value, CultureInfo.InvariantCulture));
+                                            double dxValue = Math.Floor(Double.Parse(childNode.Attributes["x"].Value, CultureInfo.InvariantCulture));
                                             long x = Int64.Parse(dxValue.ToString());
 
-                                            double dyValue = Math.Floor(Double.Parse(node2.Attributes["y"].Value, CultureInfo.InvariantCulture));
+                                            double dyValue = Math.Floor(Double.Parse(childNode.Attributes["y"].Value, CultureInfo.InvariantCulture));
                                             long y = Int64.Parse(dyValue.ToString());
 
-                                            double dzValue = Math.Floor(Double.Parse(node2.Attributes["radius"].Value, CultureInfo.InvariantCulture));
-                                            long radius = Int64.Parse(dzValue.ToString());
+                                            double dRadius = Math.Floor(Double.Parse(childNode.Attributes["radius"].Value, CultureInfo.InvariantCulture));
+                                            long radius = Int64.Parse(dRadius.ToString());
 
                                             var coords = new long[] { x, y, radius };
 
@@ -1470,7 +1466,7 @@ namespace Converter
 
                                         sd.annotationdata = ad;
                                     }
-                                    else if (node2.Name == "output")
+                                    else if (childNode.Name == "output")
                                     {
                                         haveOutput = true;
 
@@ -1489,9 +1485,9 @@ namespace Converter
                                             annotationdata = ad
                                         };
                                         osd.caller = CallerApp.TMA;
-                                        osd.name = node2.Attributes["spotname"].Value;
+                                        osd.name = childNode.Attributes["spotname"].Value;
 
-                                        var typeAttribute = node2.Attributes["type"];
+                                        var typeAttribute = childNode.Attributes["type"];
                                         bool local;
                                         if (typeAttribute == null)
                                         {
@@ -1517,21 +1513,21 @@ namespace Converter
                                             {
                                                 inputtype = FileType.FT_CC_SERVER,
                                                 utilization = 0,
-                                                servername = node2.Attributes["hubaddress"].Value,
-                                                secureconnection = bool.Parse(node2.Attributes["https"].Value),
-                                                sessionid = node2.Attributes["sessionid"].Value,
-                                                id = node2.Attributes["folderid"].Value,
+                                                servername = childNode.Attributes["hubaddress"].Value,
+                                                secureconnection = bool.Parse(childNode.Attributes["https"].Value),
+                                                sessionid = childNode.Attributes["sessionid"].Value,
+                                                id = childNode.Attributes["folderid"].Value,
                                                 name = osd.name,
                                                 ccdata = new CaseCenterSlideData()
                                             };
 
-                                            var descriptionAttribute = node2.Attributes["description"];
+                                            var descriptionAttribute = childNode.Attributes["description"];
                                             osdOutput.ccdata.description = descriptionAttribute != null ? descriptionAttribute.Value : string.Empty;
                                             osd.thumbnail = 0;
                                         }
 
                                         SlideFormat outputSlideFormat;
-                                        switch (node2.Attributes["format"].Value)
+                                        switch (childNode.Attributes["format"].Value)
                                         {
                                             case "TDH_FF_NOT_IMPLEMENTED":
                                                 outputSlideFormat = SlideFormat.SF_NOT_IMPLEMENTED;
@@ -1605,20 +1601,20 @@ namespace Converter
                                         }
 
                                         //  no useful output to server if output folder/file is missing
-                                        var folderAttribute = node2.Attributes["folder"];
+                                        var folderAttribute = childNode.Attributes["folder"];
                                         string outputFolder = (folderAttribute == null) ? string.Empty : folderAttribute.Value;
 
-                                        var fileAttribute = node2.Attributes["file"];
+                                        var fileAttribute = childNode.Attributes["file"];
                                         string outputFile = (fileAttribute == null) ? string.Empty : fileAttribute.Value;
 
                                         casecenter = true;
-                                        noOutputSlides.Add(osd);
+                                        inputSlides.Add(osd);
                                         outputFolders.Add(outputFolder);
                                         outputFiles.Add(outputFile);
                                         outputSlideFormats.Add(outputSlideFormat);
                                         outputSlides.Add(osdOutput);
                                     }
-                                    else if (node2.Name != "#comment")
+                                    else if (childNode.Name != "#comment")
                                     {
                                         return null;
                                     }
@@ -1628,7 +1624,7 @@ namespace Converter
                                 {
                                     sd.caller = CallerApp.CaseViewer;
                                     casecenter = false;
-                                    noOutputSlides.Add(sd);
+                                    inputSlides.Add(sd);
                                     outputFolders.Add(string.Empty);
                                     outputFiles.Add(string.Empty);
                                     outputSlideFormats.Add(SlideFormat.SF_HL7);
@@ -1647,7 +1643,7 @@ namespace Converter
 
                                 sd.caller = CallerApp.Scanner;
                                 casecenter = true;
-                                noOutputSlides.Add(sd);
+                                inputSlides.Add(sd);
                                 outputFolders.Add(string.Empty);
                                 outputFiles.Add(string.Empty);
                                 outputSlideFormats.Add(SlideFormat.SF_HL7);
@@ -1801,7 +1797,7 @@ namespace Converter
                                 string outputFile = (fileAttribute == null) ? string.Empty : fileAttribute.Value;
 
                                 casecenter = true;
-                                noOutputSlides.Add(osd);
+                                inputSlides.Add(osd);
                                 outputFolders.Add(outputFolder);
                                 outputFiles.Add(outputFile);
                                 outputSlideFormats.Add(outputSlideFormat);
@@ -1826,15 +1822,14 @@ namespace Converter
                             sd.caller = CallerApp.CaseViewer;
                             sd.annotationdata = null;
                             casecenter = false;
-                            noOutputSlides.Add(sd);
+                            inputSlides.Add(sd);
                             outputFolders.Add(string.Empty);
                             outputFiles.Add(string.Empty);
                             outputSlideFormats.Add(SlideFormat.SF_HL7);
                             outputSlides.Add(null);
                         }
 
-                        Tuple<List<SlideData>, bool, List<string>, List<string>, List<SlideFormat>, List<SlideData>> theTuple = new Tuple<List<SlideData>, bool, List<string>, List<string>, List<SlideFormat>, List<SlideData>>(noOutputSlides, casecenter, outputFolders, outputFiles, outputSlideFormats, outputSlides);
-                        retValueList.Add(theTuple);
+                        retValueList.Add(new Tuple<List<SlideData>, bool, List<string>, List<string>, List<SlideFormat>, List<SlideData>>(inputSlides, casecenter, outputFolders, outputFiles, outputSlideFormats, outputSlides));
                     }
 
                     return retValueList;
@@ -1931,9 +1926,9 @@ namespace Converter
                                                 int iTSIndex = (int)array[0, j];
                                                 string strMasterfile = array[1, j] as string;
 
-                                                object dummy = null;
-                                                formatchecker.GetInvolvedFilesOfMasterFileInDirectory(filepath, strMasterfile, iTSIndex, SlideFormat.SF_OME_TIFF, out dummy);
-                                                var involvedFiles = dummy as string[];
+                                                object oInvolvedFiles = null;
+                                                formatchecker.GetInvolvedFilesOfMasterFileInDirectory(filepath, strMasterfile, iTSIndex, SlideFormat.SF_OME_TIFF, out oInvolvedFiles);
+                                                var involvedFiles = oInvolvedFiles as string[];
 
                                                 // remove duplicates
                                                 var involvedFilesWithoutDuplicates = new List<string>();
@@ -1995,9 +1990,9 @@ namespace Converter
                                                     continue;
 
                                                 int iTSIndex = (int)array[0, j];
-                                                object dummy = null;
-                                                formatchecker.GetInvolvedFilesOfMasterFileInDirectory(parentDir, strMasterfile, iTSIndex, SlideFormat.SF_OME_TIFF, out dummy);
-                                                var involvedFiles = dummy as string[];
+                                                object oInvolvedFiles = null;
+                                                formatchecker.GetInvolvedFilesOfMasterFileInDirectory(parentDir, strMasterfile, iTSIndex, SlideFormat.SF_OME_TIFF, out oInvolvedFiles);
+                                                var involvedFiles = oInvolvedFiles as string[];
 
                                                 // remove duplicates
                                                 var involvedFilesWithoutDuplicates = new List<string>();

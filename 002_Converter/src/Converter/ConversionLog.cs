@@ -108,10 +108,9 @@ namespace Converter
         /// If the file exists, it is replaced through a side file. If not, its folder is created
         /// first. Any failure is passed to the error log and returns false.
         /// </summary>
-        private bool Save(string strFullPath)
+        private bool Save(string strFileFullPath)
 
         { 
-            String strFileFullPath = strFullPath;
             if (File.Exists(strFileFullPath))
             {
                 String strNewFileFullPath = strFileFullPath + ".new";
@@ -311,9 +310,9 @@ namespace Converter
                 other.Add(new XElement(EXTENDED_FOCUS_ONLY, c.swExtendedFocusOnly.ToString()));
             }
 
-            // The flag is true only when the input action is 1. Every other action value logs
+            // The flag is true only when the input action is Delete. Every other action value logs
             // false.
-            other.Add(new XElement(DELETE_INPUT, (c.swActionForInputSlideOfFinishedConversions == 1).ToString())); 
+            other.Add(new XElement(DELETE_INPUT, (c.swActionForInputSlideOfFinishedConversions == (int)SourcePostConversionAction.Delete).ToString())); 
             
             other.Add(new XElement(ANONYMIZE_SLIDE, c.swAnonymizeSlide.ToString()));
 

@@ -27,4 +27,4 @@ public class CBOTOverflowEventArg:EventArgs
     }
 }
 
-public delegate void DBOTOverflowEventHadler(object sender, CBOTOverflowEventArg e);
+public delegate void DBOTOverflowEventHandler(object sender, CBOTOverflowEventArg e);

@@ -457,9 +457,9 @@ namespace Converter
         /// DirSearchFilesNormal for path and every folder below it; the slides of a subfolder
         /// show their folder relative to the chosen one. Never null.
         /// </summary>
-        private List<SlideData> DirSearchFiles(string path, string format, string[] inputformat, BackgroundWorker worker, DoWorkEventArgs e)
+        private List<SlideData> DirSearchFiles(string path, string format, string[] extensions, BackgroundWorker worker, DoWorkEventArgs e)
         {
-            List<SlideData> list = DirSearchFilesNormal(path, format, inputformat, worker, e);
+            List<SlideData> list = DirSearchFilesNormal(path, format, extensions, worker, e);
             string strRelativeFolder = path.Length > SelectedItemFullPath.Length ? path.Substring(SelectedItemFullPath.Length).TrimStart('\\', '/') : string.Empty;
             foreach (SlideData d in list)
             {
@@ -475,7 +475,7 @@ namespace Converter
                         e.Cancel = true;
                         break;
                     }
-                    list.AddRange(DirSearchFiles(strFolder, format, inputformat, worker, e));
+                    list.AddRange(DirSearchFiles(strFolder, format, extensions, worker, e));
                 }
             }
             catch (Exception)

@@ -48,15 +48,15 @@ namespace Converter
             // obj[0] must be non-null; a null path throws here and the run ends with an error
             // instead of a result.
             string path = obj[0].ToString(); ;
-            // The second argument we passed is the format
-            string[] format = obj[1] as string[];
-            // The third argument we passed is the format
-            string format2 = null;
+            // The second argument we passed holds the extensions of the format
+            string[] extensions = obj[1] as string[];
+            // The third argument we passed is the format name
+            string formatName = null;
             if (obj[2] != null)
             {
                 // The format name may be null, in which case the search falls through every case
                 // and finds nothing.
-                format2 = obj[2] as string;
+                formatName = obj[2] as string;
             }
             // The last argument we passed is the recursive
             bool recursive = (bool)obj[3];
@@ -74,13 +74,13 @@ namespace Converter
             {
                 // Both search methods take the worker and the event arguments so they can poll for
                 // cancellation and set e.Cancel themselves.
-                list = DirSearchFiles(path, format2, format, worker, e);
+                list = DirSearchFiles(path, formatName, extensions, worker, e);
               
             }
             else
             {
                 
-                list = DirSearchFilesNormal(path, format2, format, worker, e);
+                list = DirSearchFilesNormal(path, formatName, extensions, worker, e);
             }
             // The list is set as the result even after cancellation; the completion handler
             // decides from e.Cancelled whether to use it.
@@ -92,7 +92,7 @@ namespace Converter
         /// The list returned is never null; on cancellation or an unknown format it is empty or
         /// holds only what was collected before the request.
         /// </summary>
-        private List<SlideData> DirSearchFilesNormal(string path, string format, string[] inputformat, BackgroundWorker worker, DoWorkEventArgs e)
+        private List<SlideData> DirSearchFilesNormal(string path, string format, string[] extensions, BackgroundWorker worker, DoWorkEventArgs e)
         {
             List<SlideData> list = new List<SlideData>();
             if (worker.CancellationPending)
@@ -110,9 +110,9 @@ namespace Converter
                        
                         case "mrxs":
                         case "dicom":
-                            // MRXS and DICOM slides are listed by extension alone; inputformat
+                            // MRXS and DICOM slides are listed by extension alone; extensions
                             // holds the extensions of the chosen format.
-                            foreach (string file in getFiles(path, inputformat))
+                            foreach (string file in getFiles(path, extensions))
                             {
                                 if (worker.CancellationPending)
                                 {

@@ -29,15 +29,15 @@ namespace Converter
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs args, SettingsSource eSettingsSource,
-            SlideConverterManagedInterface.SlideFormat oformat, SlideConverterManagedInterface.SlideFormat eInputFormat)
+            SlideConverterManagedInterface.SlideFormat eOutputFormat, SlideConverterManagedInterface.SlideFormat eInputFormat)
         {
-            // Defaults come from the stored formats before the oformat and eInputFormat arguments
+            // Defaults come from the stored formats before the eOutputFormat and eInputFormat arguments
             // are applied.
             InitDefaultParameters(m_eInputFormat, m_eOutputFormat);
 
             if (eSettingsSource == SettingsSource.ManualSettings)
             {
-                setOutputFormatProperty(oformat);                
+                setOutputFormatProperty(eOutputFormat);                
             }          
 
             // The handler is attached after the output format is set, so that initial assignment
@@ -119,15 +119,15 @@ namespace Converter
 
                 // Only three combinations of finished/warning input actions map to a radio button;
                 // any other pair leaves the radio buttons as they were.
-                if (m_cmdSelected.swActionForInputSlideOfFinishedConversions == 0 && m_cmdSelected.swActionForInputSlideOfWarningConversions == 0)
+                if (m_cmdSelected.swActionForInputSlideOfFinishedConversions == (int)SourcePostConversionAction.NoAction && m_cmdSelected.swActionForInputSlideOfWarningConversions == (int)SourcePostConversionAction.NoAction)
                 {
                     radioNoActionForInput.IsChecked = true;
                 }
-                else if(m_cmdSelected.swActionForInputSlideOfFinishedConversions == 1 && m_cmdSelected.swActionForInputSlideOfWarningConversions == 0)
+                else if(m_cmdSelected.swActionForInputSlideOfFinishedConversions == (int)SourcePostConversionAction.Delete && m_cmdSelected.swActionForInputSlideOfWarningConversions == (int)SourcePostConversionAction.NoAction)
                 {
                     radioDeleteInputIfSuccess.IsChecked = true;
                 }
-                else if (m_cmdSelected.swActionForInputSlideOfFinishedConversions == 1 && m_cmdSelected.swActionForInputSlideOfWarningConversions == 1)
+                else if (m_cmdSelected.swActionForInputSlideOfFinishedConversions == (int)SourcePostConversionAction.Delete && m_cmdSelected.swActionForInputSlideOfWarningConversions == (int)SourcePostConversionAction.Delete)
                 {
                     radioDeleteInputIfSuccessOrWarning.IsChecked = true;
                 }
@@ -241,7 +241,7 @@ namespace Converter
                 HandleArchiveAnnotationsChecked(true);
             }
 
-            HandleGoupboxOtherVisibility();
+            HandleGroupboxOtherVisibility();
             initMrxsCompression();
             // Outside manual settings the DICOM series UID label always uses the DCM-to-MRXS
             // wording, whatever the input format is.

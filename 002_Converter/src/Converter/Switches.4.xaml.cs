@@ -23,9 +23,8 @@ namespace Converter
     public partial class Switches : Window
     {
         /// <summary>
-        /// Zoom levels offered for non-tiled output: the slide library that would report a
-        /// slide's own levels is a stand-in, so the usual pyramid levels (each half the size of
-        /// the one before) are listed.
+        /// Zoom levels offered for non-tiled output: the usual pyramid levels, each half the size of
+        /// the one before.
         /// </summary>
         private const int ZOOM_LEVELS = 10;
 
@@ -46,16 +45,6 @@ namespace Converter
         /// </summary>
         private string[] m_astrCStore;
         private string[] m_astrStowRs;
-
-        /// <summary>
-        /// The edited command, under the name the validation uses.
-        /// </summary>
-        private Command m_cmdEdit => m_cmdSelected;
-
-        /// <summary>
-        /// The input format whose default parameters are edited.
-        /// </summary>
-        private SlideFormat m_eDefaultFormat => m_eInputFormat;
 
         /// <summary>
         /// Window_Loaded locks the annotation switches of a command that has run, and of every
@@ -125,7 +114,7 @@ namespace Converter
         {
             if (m_eSettingsSource == SettingsSource.ServerLinkSettingsRX || m_eSettingsSource == SettingsSource.ServerLinkSettingsDX)
             {
-                if (m_eDefaultFormat != SlideFormat.SF_HL7)
+                if (m_eInputFormat != SlideFormat.SF_HL7)
                 {
                     return null;
                 }
@@ -135,7 +124,7 @@ namespace Converter
                 }
                 return ServerLinkMrxsInputDX.Default;
             }
-            switch (m_eDefaultFormat)
+            switch (m_eInputFormat)
             {
                 case SlideFormat.SF_HL7:
                     return MrxsInput.Default;
@@ -489,8 +478,8 @@ namespace Converter
                 // keep, delete after success, delete after success or warning
                 if (radioNoActionForInput.IsChecked == true || radioDeleteInputIfSuccess.IsChecked == true || radioDeleteInputIfSuccessOrWarning.IsChecked == true)
                 {
-                    cmd.swActionForInputSlideOfFinishedConversions = radioNoActionForInput.IsChecked == true ? 0 : 1;
-                    cmd.swActionForInputSlideOfWarningConversions = radioDeleteInputIfSuccessOrWarning.IsChecked == true ? 1 : 0;
+                    cmd.swActionForInputSlideOfFinishedConversions = radioNoActionForInput.IsChecked == true ? (int)SourcePostConversionAction.NoAction : (int)SourcePostConversionAction.Delete;
+                    cmd.swActionForInputSlideOfWarningConversions = radioDeleteInputIfSuccessOrWarning.IsChecked == true ? (int)SourcePostConversionAction.Delete : (int)SourcePostConversionAction.NoAction;
                 }
             }
             cmd.swFinishedMoveFolder = txtFinishedMoveFolder.Text;
@@ -666,7 +655,7 @@ namespace Converter
             other.IsEnabled = !isChecked && !bLocked;
         }
 
-        private void HandleGoupboxOtherVisibility()
+        private void HandleGroupboxOtherVisibility()
         {
             if (containerOther.Children.OfType<CheckBox>().Any(c => c.Visibility == Visibility.Visible))
             {
@@ -758,7 +747,7 @@ namespace Converter
             Show(switchExtendedFocusOnly, (m_eInputFormat == SlideFormat.SF_HL7 || m_eInputFormat == SlideFormat.SF_DICOM || m_eInputFormat == SlideFormat.SF_VMS)
                 && (bMrxs || bDicom));
             UpdateTiledTiffGroups();
-            HandleGoupboxOtherVisibility();
+            HandleGroupboxOtherVisibility();
 
             Show(containerOutputServerFolder, bMrxs);
             Show(containerDicomServer, bDicom);
@@ -930,7 +919,7 @@ namespace Converter
                     ShowError(RESOURCES.labelSwitchesErrorNoDefaults);
                     return;
                 }
-                Command cmd = LoadDefaults(m_eDefaultFormat);
+                Command cmd = LoadDefaults(m_eInputFormat);
                 WriteSwitches(cmd);
                 StoreDefaults(settings, cmd);
             }

@@ -34,7 +34,7 @@ namespace Converter
         /// </returns>
         public Int32 getTiledTiffColorProperty()
         {
-            return switchTiledTiffColorGrayscale.IsChecked.GetValueOrDefault() ? (Int32)1 : (Int32)0;
+            return switchTiledTiffColorGrayscale.IsChecked.GetValueOrDefault() ? 1 : 0;
         }
 
         /// <summary>
@@ -73,13 +73,13 @@ namespace Converter
             switch (switchDicomSubtype.SelectedValue.ToString())
             {
                 case "dicomsubtypeTiledFull":
-                    return 0;
+                    return (int)DicomSubtype.TILED_FULL;
                 case "dicomsubtypeTiledSparseNormal":
-                    return 1;
+                    return (int)DicomSubtype.TILED_SPARSE_NORMAL;
                 case "dicomsubtypeTiledSparseMorton":
-                    return 2;
+                    return (int)DicomSubtype.TILED_SPARSE_MORTON;
                 default:
-                    return 0;
+                    return (int)DicomSubtype.TILED_FULL;
             }
         }
 
@@ -325,10 +325,9 @@ namespace Converter
         /// <param name="obj">an xaml textbox</param>
         public void ColorRed(System.Windows.Controls.TextBox obj)
         {
-            BrushConverter bc = new BrushConverter();
             // Red is the error colour. The compression type checks use the same value inline, so
             // change both places together.
-            obj.BorderBrush = (Brush)bc.ConvertFrom("#FFD61C1C");
+            obj.BorderBrush = (Brush)new BrushConverter().ConvertFrom("#FFD61C1C");
         }
 
         /// <summary>
@@ -337,10 +336,9 @@ namespace Converter
         /// <param name="obj">an xaml textbox</param>
         public void ColorDefault(System.Windows.Controls.TextBox obj)
         {
-            BrushConverter bc = new BrushConverter();
             // Grey is the normal border colour and is repeated inline in the compression type
             // checks.
-            obj.BorderBrush = (Brush)bc.ConvertFrom("#FF727272");
+            obj.BorderBrush = (Brush)new BrushConverter().ConvertFrom("#FF727272");
         }
 
         /// <summary>
@@ -447,15 +445,13 @@ namespace Converter
             //If tiff compression needed
             if (getTiffCompressionProperty() && getTiffCompressionTypeProperty() == 0)
             {
-                BrushConverter bc = new BrushConverter();
-                switchTiffCompressionType.BorderBrush = (Brush)bc.ConvertFrom("#FFD61C1C");
+                switchTiffCompressionType.BorderBrush = (Brush)new BrushConverter().ConvertFrom("#FFD61C1C");
                 groupboxTiffCompression.IsExpanded = true;
                 bHasError = true;
             }
             else
             {
-                BrushConverter bc = new BrushConverter();
-                switchTiffCompressionType.BorderBrush = (Brush)bc.ConvertFrom("#FF727272");
+                switchTiffCompressionType.BorderBrush = (Brush)new BrushConverter().ConvertFrom("#FF727272");
             }
 
             return bHasError;
@@ -475,15 +471,13 @@ namespace Converter
             // an error.
             if (getTiledTiffCompressionTypeProperty() > 4 || getTiledTiffCompressionTypeProperty() < 0)
             {
-                BrushConverter bc = new BrushConverter();
-                switchTiledTiffCompressionType.BorderBrush = (Brush)bc.ConvertFrom("#FFD61C1C");
+                switchTiledTiffCompressionType.BorderBrush = (Brush)new BrushConverter().ConvertFrom("#FFD61C1C");
                 groupboxTiledTiffCompression.IsExpanded = true;
                 bHasError = true;
             }
             else
             {
-                BrushConverter bc = new BrushConverter();
-                switchTiledTiffCompressionType.BorderBrush = (Brush)bc.ConvertFrom("#FF727272");
+                switchTiledTiffCompressionType.BorderBrush = (Brush)new BrushConverter().ConvertFrom("#FF727272");
             }
 
             return bHasError;
@@ -498,11 +492,11 @@ namespace Converter
         public bool CheckTiffCompressionRateIsError()
         {
             bool bHasError = false;
-            int iTemp;
-            // TryParse leaves iTemp at 0 when parsing fails. If the field is disabled, or
+            int iRate;
+            // TryParse leaves iRate at 0 when parsing fails. If the field is disabled, or
             // compression is off, the 0–100 range below then tests 0 and passes; the 1–100 range
             // of type 3 is only checked for a number.
-            bool bIsNumber = Int32.TryParse(getTiffCompressionRateProperty(), out iTemp);
+            bool bIsNumber = Int32.TryParse(getTiffCompressionRateProperty(), out iRate);
             // Compression type 3 requires a rate of 1–100; every other type allows 0–100.
             if (!bIsNumber && getTiffCompressionProperty() && switchTiffCompressionRate.IsEnabled)
             {
@@ -512,7 +506,7 @@ namespace Converter
             }
             else if(bIsNumber && getTiffCompressionTypeProperty() == 3)
             {
-                if (iTemp > 100 || iTemp < 1)
+                if (iRate > 100 || iRate < 1)
                 {
                     ColorRed(switchTiffCompressionRate);
                     groupboxTiffCompression.IsExpanded = true;
@@ -525,7 +519,7 @@ namespace Converter
             }
             else
             {
-                if (iTemp > 100 || iTemp < 0)
+                if (iRate > 100 || iRate < 0)
                 {
                     ColorRed(switchTiffCompressionRate);
                     groupboxTiffCompression.IsExpanded = true;
@@ -549,8 +543,8 @@ namespace Converter
         public bool CheckTiledTiffCompressionRateIsError()
         {
             bool bHasError = false;
-            int iTemp;
-            bool bIsNumber = Int32.TryParse(getTiledTiffCompressionRateProperty(), out iTemp);
+            int iRate;
+            bool bIsNumber = Int32.TryParse(getTiledTiffCompressionRateProperty(), out iRate);
             // Unlike the tiff check, this does not depend on a compression checkbox. Only the
             // field being enabled decides whether non-numeric text is an error; in a disabled
             // field it tests as 0 in the 0–100 range, as type 0's 1–100 range is only checked
@@ -563,7 +557,7 @@ namespace Converter
             }
             else if (bIsNumber && getTiledTiffCompressionTypeProperty() == 0)
             {
-                if (iTemp > 100 || iTemp < 1)
+                if (iRate > 100 || iRate < 1)
                 {
                     ColorRed(switchTiledTiffCompressionRate);
                     groupboxTiledTiffCompression.IsExpanded = true;
@@ -576,7 +570,7 @@ namespace Converter
             }
             else
             {
-                if (iTemp > 100 || iTemp < 0)
+                if (iRate > 100 || iRate < 0)
                 {
                     ColorRed(switchTiledTiffCompressionRate);
                     groupboxTiledTiffCompression.IsExpanded = true;
@@ -599,9 +593,9 @@ namespace Converter
         public bool CheckMrxsCompressionRateIsError()
         {
             bool bHasError = false;
-            int iTemp;
-            bool bIsNumber = Int32.TryParse(switchMrxsCompressionRate.Text, out iTemp);
-            // Non-numeric text in a disabled field falls through with iTemp 0, which is inside
+            int iRate;
+            bool bIsNumber = Int32.TryParse(switchMrxsCompressionRate.Text, out iRate);
+            // Non-numeric text in a disabled field falls through with iRate 0, which is inside
             // -2–100 and so passes.
             if (!bIsNumber && switchMrxsCompressionRate.IsEnabled)
             {
@@ -609,7 +603,7 @@ namespace Converter
                 groupboxMrxsCompression.IsExpanded = true;
                 bHasError = true;
             }
-            else if (iTemp > 100 || iTemp < -2)
+            else if (iRate > 100 || iRate < -2)
             {
                 ColorRed(switchMrxsCompressionRate);
                 groupboxMrxsCompression.IsExpanded = true;
@@ -633,13 +627,13 @@ namespace Converter
             bool bHasError = false;
             if (getOutputFormat() == SlideConverterManagedInterface.SlideFormat.TDH_SLIDEFORMAT_DICOM)
             {
-                int tryoutMaxFrame;
-                bool bIsNumber = Int32.TryParse(getMaxFrameProperty(), out tryoutMaxFrame);
+                int iMaxFrame;
+                bool bIsNumber = Int32.TryParse(getMaxFrameProperty(), out iMaxFrame);
 
                 // Zero is accepted; only negative numbers or non-numeric text are errors. The
                 // check runs only for DICOM output, and unlike the other checks it does not expand
                 // any group box.
-                if (!bIsNumber || (bIsNumber && tryoutMaxFrame < 0))
+                if (!bIsNumber || (bIsNumber && iMaxFrame < 0))
                 {
                     ColorRed(switchDicomMaxFrameNumber);
                     bHasError = true;
@@ -921,23 +915,23 @@ namespace Converter
             }
 
             //check the resolution
-            SlideConverterManagedInterface.SlideFormat outputFormat = getInputFormat();
+            SlideConverterManagedInterface.SlideFormat inputFormat = getInputFormat();
             // Call from the idle directory monitor.
             if (m_eSettingsSource == SettingsSource.ExternalCallSettings ||
                 m_eSettingsSource == SettingsSource.DirMonitoringSettings ||
                 m_eSettingsSource == SettingsSource.ServerLinkSettingsRX ||
                 m_eSettingsSource == SettingsSource.ServerLinkSettingsDX)
             {
-                outputFormat = m_eDefaultFormat;
+                inputFormat = m_eInputFormat;
             }
             // Getting called from the edit button.
             else if (m_bIsEditing)
             {
-                outputFormat = m_cmdEdit.InputFormat;
+                inputFormat = m_cmdSelected.InputFormat;
             }
             // Resolution is only meaningful for plain image input, so every other input format
             // skips the check.
-            if (outputFormat == SlideFormat.TDH_SLIDEFORMAT_IMAGE)
+            if (inputFormat == SlideFormat.TDH_SLIDEFORMAT_IMAGE)
             {
                 // check the resolution
                 if (CheckResolutionIsError() == true)
@@ -1092,10 +1086,9 @@ namespace Converter
         /// <returns></returns>
         public SlideFormat getInputFormat()
         {
-            // Assumes Owner is the MainWindow. With any other owner, MainWin is null and this line
-            // throws.
-            MainWindow MainWin = Owner as MainWindow;
-            return InputDropdownStringToFormat(MainWin.comboboxInputFormat.SelectedValue.ToString());
+            // Assumes Owner is the MainWindow. With any other owner, the `as` gives null and this
+            // line throws.
+            return InputDropdownStringToFormat((Owner as MainWindow).comboboxInputFormat.SelectedValue.ToString());
 
         }
 

@@ -13,7 +13,7 @@ public class StringProtection
 	/// Must stay identical between Protect and Unprotect, or previously stored strings can no
 	/// longer be decrypted.
 	/// </summary>
-	private static byte[] s_aditionalEntropy = { 0, 0, 0, 0, 0 };
+	private static byte[] s_additionalEntropy = { 0, 0, 0, 0, 0 };
 
 	public static bool Protect(string str, out string protectedStr)
 	{
@@ -21,7 +21,7 @@ public class StringProtection
 
 		try
 		{
-			protectedStr = Convert.ToBase64String(ProtectedData.Protect(array, s_aditionalEntropy, DataProtectionScope.CurrentUser));
+			protectedStr = Convert.ToBase64String(ProtectedData.Protect(array, s_additionalEntropy, DataProtectionScope.CurrentUser));
 		}
 		catch
 		{
@@ -35,7 +35,7 @@ public class StringProtection
 		try
 		{
 			byte[] protectedData = Convert.FromBase64String(str);
-			unprotectedStr = Encoding.UTF8.GetString(ProtectedData.Unprotect(protectedData, s_aditionalEntropy, DataProtectionScope.CurrentUser));
+			unprotectedStr = Encoding.UTF8.GetString(ProtectedData.Unprotect(protectedData, s_additionalEntropy, DataProtectionScope.CurrentUser));
 		}
 		catch
 		{
