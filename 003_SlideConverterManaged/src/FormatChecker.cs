@@ -34,14 +34,14 @@ public class FormatChecker : IDisposable
 	}
 	public SlideConverterManagedInterface.SlideFormat GetSlideFormat(string strFullPath)
 	{
-		SlideConverter2.wrapper.TDH_FILE_FORMAT SlideFormat = SlideConverter2.wrapper.TDH_FILE_FORMAT.FF_UNKNOWN;
+		SlideConverter2.wrapper.TDH_FILE_FORMAT eFileFormat = SlideConverter2.wrapper.TDH_FILE_FORMAT.FF_UNKNOWN;
 
 		try
 		{
-			m_FormatChecker!.CheckFileFormat(strFullPath, ref SlideFormat);
+			m_FormatChecker!.CheckFileFormat(strFullPath, ref eFileFormat);
 			// The cast keeps the numeric value, so both format enums must share the same
 			// numbering.
-			return (SlideConverterManagedInterface.SlideFormat)SlideFormat;
+			return (SlideConverterManagedInterface.SlideFormat)eFileFormat;
 		}
 		catch (Exception ex)
 		{
@@ -53,12 +53,12 @@ public class FormatChecker : IDisposable
 	}
 	public SlideConverterManagedInterface.SlideFormat GetTiffFormat(string strFullPath)
 	{
-		SlideConverter2.wrapper.TDH_FILE_FORMAT SlideFormat = SlideConverter2.wrapper.TDH_FILE_FORMAT.FF_UNKNOWN;
+		SlideConverter2.wrapper.TDH_FILE_FORMAT eFileFormat = SlideConverter2.wrapper.TDH_FILE_FORMAT.FF_UNKNOWN;
 
 		try
 		{
-			m_FormatChecker!.CheckTiffFormat(strFullPath, ref SlideFormat);
-			return (SlideConverterManagedInterface.SlideFormat)SlideFormat;
+			m_FormatChecker!.CheckTiffFormat(strFullPath, ref eFileFormat);
+			return (SlideConverterManagedInterface.SlideFormat)eFileFormat;
 		}
 		catch (Exception ex)
 		{

@@ -63,7 +63,7 @@ namespace FellowOakDicomAPIWrapper
             }
         }
 
-        public IEnumerable<DicomDataset> MyEnumerator
+        public IEnumerable<DicomDataset> StoringEnumerator
         {
             get
             {
@@ -165,7 +165,7 @@ namespace FellowOakDicomAPIWrapper
             if (!Deep)
                 return this.MemberwiseClone();
 
-            DcmHugeSequence Return = new DcmHugeSequence((Keyword)(int)(uint)m_WrappedSQ.Tag);
+            DcmHugeSequence Return = new DcmHugeSequence((Keyword)(uint)m_WrappedSQ.Tag);
             DeepCopyTo(Return);
 
             // The deep copy shares the getter delegates, so both copies pull from the same source.

@@ -98,7 +98,7 @@ namespace FellowOakDicomAPIWrapper
 
             // The new DcmSequence wraps a new DicomSequence of the same tag, and m_Items is copied
             // deeply into it.
-            DcmSequence Return = new DcmSequence((Keyword)(int)(uint)m_WrappedSQ.Tag);
+            DcmSequence Return = new DcmSequence((Keyword)(uint)m_WrappedSQ.Tag);
             DeepCopyTo(Return);
             return Return;
         }

@@ -21,7 +21,7 @@ namespace FellowOakDicomAPIWrapper
         /// Returns null for JSON that cannot be parsed, a missing sequence or an empty sequence.
         /// Items without a RetrieveURL are skipped.
         /// </summary>
-        public List<string>? GetRetriveURLListFromJson(string json)
+        public List<string>? GetRetrieveURLListFromJson(string json)
         {
             FellowOakDicom.DicomDataset ds;
             try
@@ -40,13 +40,13 @@ namespace FellowOakDicomAPIWrapper
             if (sq.Items.Count == 0)
                 return null;
 
-            List<string> List = new List<string>();
+            List<string> urls = new List<string>();
             string s;
             foreach (FellowOakDicom.DicomDataset iterItem in sq.Items)
                 if (iterItem.TryGetSingleValue(DicomTag.RetrieveURL, out s))
-                    List.Add(s);
+                    urls.Add(s);
 
-            return List;
+            return urls;
         }
 
         public List<string> GetFailUploadedInstanceUIDListFromJson(string json)
@@ -77,13 +77,13 @@ namespace FellowOakDicomAPIWrapper
             if (sq.Items.Count == 0)
                 return null;
 
-            List<string> List = new List<string>();
+            List<string> uids = new List<string>();
             string s;
             foreach (FellowOakDicom.DicomDataset iterItem in sq.Items)
                 if (iterItem.TryGetSingleValue(DicomTag.ReferencedSOPInstanceUID, out s))
-                    List.Add(s);
+                    uids.Add(s);
 
-            return List;
+            return uids;
         }
     }
 }

@@ -42,8 +42,8 @@ namespace FellowOakDicomAPIWrapper
         {
             // The first three letters of the level name, for example "Deb" or "War".
             string strLvl = level.ToString().Substring(0, 3);
-            string intThreadID = Thread.CurrentThread.ManagedThreadId.ToString().PadLeft(3, ' ');
-            string strFullHeader = strLvl + " Thread: " + intThreadID + " - ";
+            string strThreadID = Thread.CurrentThread.ManagedThreadId.ToString().PadLeft(3, ' ');
+            string strFullHeader = strLvl + " Thread: " + strThreadID + " - ";
 
             if (args.Length > 0)
             {

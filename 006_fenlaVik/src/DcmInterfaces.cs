@@ -61,7 +61,7 @@ namespace _fenlaVik.Interfaces
         /// when there are none or the JSON cannot be read.
         /// </summary>
         List<string> GetSuccessfullyUploadedInstanceUIDListFromJson(string json);
-        List<string> GetRetriveURLListFromJson(string json);
+        List<string> GetRetrieveURLListFromJson(string json);
         List<string> GetFailUploadedInstanceUIDListFromJson(string json);
     }
 

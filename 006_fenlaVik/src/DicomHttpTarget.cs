@@ -197,15 +197,14 @@ namespace _fenlaVik
                 string fileName = Path.GetRandomFileName() + ".tmp";
                 FileTarget.BaseFileName = Path.GetFileNameWithoutExtension(fileName);
                 FileTarget.FileExtension = Path.GetExtension(fileName);
-                bool bConcatenationNumberMissing = (InConcatenationNumber == -1);
                 // Instance and concatenation numbering are used in the file name only when a
                 // concatenation number was supplied (-1 means none).
-                FileTarget.UseInstanceNumber = FileTarget.UseInConcatenationNumber = !bConcatenationNumberMissing;
+                FileTarget.UseInstanceNumber = FileTarget.UseInConcatenationNumber = InConcatenationNumber != -1;
                 ImagePath = FileTarget.Write(Data, imageIndex, TransferSyntax, ImageFlavorName, InstanceOrderNumber, InstanceUID, InConcatenationNumber, ConcatenationUID, false);
                 m_TempFilePaths.Add(ImagePath);
                 // Total bytes grow as each file is written, so the progress total is only final
                 // once ConversionEnded is true.
-                Interlocked.Add(ref _summSize, new FileInfo(ImagePath).Length);
+                Interlocked.Add(ref _totalSize, new FileInfo(ImagePath).Length);
                 if (imageIndex == -2)
                 {
                     ConversionEnded = true;
@@ -312,7 +311,7 @@ namespace _fenlaVik
                                                 SuccessfullySentSOPInstanceUIDs.Add(item);
                                             List<string> RetrieveURLs = new List<string>();
                                             if (response.Content.Headers.ContentType?.MediaType == "application/dicom+json")
-                                                RetrieveURLs = Wrapper.WrapperFactory.Instance.Utilities.GetRetriveURLListFromJson(responseBody);
+                                                RetrieveURLs = Wrapper.WrapperFactory.Instance.Utilities.GetRetrieveURLListFromJson(responseBody);
                                             else if (response.Content.Headers.ContentType?.MediaType == "application/dicom+xml")
                                                 RetrieveURLs = GetValuesFromXmlResponse(responseBody, "ReferencedSOPSequence", "RetrieveURL");
                                             foreach (string item in RetrieveURLs)
@@ -411,8 +410,8 @@ namespace _fenlaVik
             }
         }
 
-        private static long _summSize = 0;
-        private static long _summSent = 0;
+        private static long _totalSize = 0;
+        private static long _totalSent = 0;
         public delegate void NetworkSendingProgressCallbackType(double dPartial, double dTotal, bool bConversionEnded);
 
         /// <summary>
@@ -427,10 +426,10 @@ namespace _fenlaVik
                 long current_position = streamToTrack.Position;
                 long diff = current_position - previousPosition;
                 previousPosition = current_position;
-                Interlocked.Add(ref _summSent, diff);
+                Interlocked.Add(ref _totalSent, diff);
                 if (null != ms_SendingProgressCallback)
                 {
-                    ms_SendingProgressCallback(_summSent, _summSize, ConversionEnded);
+                    ms_SendingProgressCallback(_totalSent, _totalSize, ConversionEnded);
                 }
                 System.Threading.Thread.Sleep(K_SLEEP_INTERVAL);
             }
@@ -461,8 +460,8 @@ namespace _fenlaVik
         private static void CleanStaticMembers()
         {
             ConversionEnded = false;
-            _summSize = 0;
-            _summSent = 0;
+            _totalSize = 0;
+            _totalSent = 0;
         }
     }
 }

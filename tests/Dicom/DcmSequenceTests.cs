@@ -107,13 +107,13 @@ public class DcmSequenceTests
         Assert.Equal(0, sequence.InMemoryCount);
         Assert.Throws<ArgumentException>(() => sequence[0]);
 
-        // Through MyEnumerator, items the getter keeps are stored, the others only counted; each once.
+        // Through StoringEnumerator, items the getter keeps are stored, the others only counted; each once.
         foreach (bool storing in new[] { true, false })
         {
             firsts.Clear();
             keep = storing;
             DcmHugeSequence pulled = new DcmHugeSequence(getter, SharedFunctionalGroupsSequence);
-            Assert.Equal(3, pulled.MyEnumerator.Count());
+            Assert.Equal(3, pulled.StoringEnumerator.Count());
             Assert.Equal(3, pulled.Count);
             Assert.Equal(storing ? 3 : 0, pulled.InMemoryCount);
         }
@@ -131,9 +131,9 @@ public class DcmSequenceTests
         };
         DcmHugeSequence sequence = new DcmHugeSequence(getter, SharedFunctionalGroupsSequence);
 
-        Assert.Empty(sequence.MyEnumerator);
+        Assert.Empty(sequence.StoringEnumerator);
         atLimit = false;
-        Assert.Throws<InvalidOperationException>(() => sequence.MyEnumerator.ToList());
+        Assert.Throws<InvalidOperationException>(() => sequence.StoringEnumerator.ToList());
     }
 
     [Fact]

@@ -25,7 +25,7 @@ public class DcmUtilitiesTests
 
         Assert.Equal(new[] { "1.2.3.1", "1.2.3.2" }, utilities.GetSuccessfullyUploadedInstanceUIDListFromJson(StoreResponse));
         Assert.Equal(new[] { "1.2.3.3" }, utilities.GetFailUploadedInstanceUIDListFromJson(StoreResponse));
-        Assert.Equal(new[] { "http://pacs/studies/1.2.3/series/4/instances/1.2.3.1" }, utilities.GetRetriveURLListFromJson(StoreResponse));
+        Assert.Equal(new[] { "http://pacs/studies/1.2.3/series/4/instances/1.2.3.1" }, utilities.GetRetrieveURLListFromJson(StoreResponse));
     }
 
     [Theory]
@@ -38,6 +38,6 @@ public class DcmUtilitiesTests
 
         Assert.Null(utilities.GetSuccessfullyUploadedInstanceUIDListFromJson(json));
         Assert.Null(utilities.GetFailUploadedInstanceUIDListFromJson(json));
-        Assert.Null(utilities.GetRetriveURLListFromJson(json));
+        Assert.Null(utilities.GetRetrieveURLListFromJson(json));
     }
 }

@@ -39,7 +39,7 @@ namespace _fenlaVik.MapHandlers
         private double m_CenterFocalCoord;
         private SortedSet<double> m_ZCoords = new SortedSet<double>();
         private int m_ProcessedTileImageCounter;
-        private int m_ZStackCountWithExtendedPlain;
+        private int m_ZStackCountWithExtendedPlane;
 
         internal int OriginMetaframeCount
         {
@@ -51,12 +51,12 @@ namespace _fenlaVik.MapHandlers
 
         internal bool HasExtendedFocus { private get; set; }
 
-        internal ThumbnailGenerator(WSIImageBase Origin, int ZStackCountWithExtendedPlain)
+        internal ThumbnailGenerator(WSIImageBase Origin, int ZStackCountWithExtendedPlane)
         {
             m_Origin = Origin;
             m_ThumbnailOriginMetadata = new List<FrameReference>();
             m_ThumbnailOriginFrames = new List<ByteStream>();
-            m_ZStackCountWithExtendedPlain = ZStackCountWithExtendedPlain;
+            m_ZStackCountWithExtendedPlane = ZStackCountWithExtendedPlane;
         }
 
         internal void Dispose()
@@ -215,16 +215,16 @@ namespace _fenlaVik.MapHandlers
             return m_CenterFocalCoord;
         }
 
-        private void DrawTile(ByteStream CurrentTileBitmap, BitmapData TargetBmpData, Byte[] TargetRgbValues)
+        private void DrawTile(ByteStream CurrentTileStream, BitmapData TargetBmpData, Byte[] TargetRgbValues)
         {
             // JPEG-2000 tiles must be uncompressed first
             if (GetIsJpeg2000Source())
             {
-                DrawTile(UncompressJpeg2000Tile(CurrentTileBitmap), TargetBmpData, TargetRgbValues);
+                DrawTile(UncompressJpeg2000Tile(CurrentTileStream), TargetBmpData, TargetRgbValues);
             }
             else
             {
-                DrawTile(Image.FromStream(CurrentTileBitmap), TargetBmpData, TargetRgbValues);
+                DrawTile(Image.FromStream(CurrentTileStream), TargetBmpData, TargetRgbValues);
             }
         }
 
@@ -247,7 +247,7 @@ namespace _fenlaVik.MapHandlers
                 Color[] entries = palette.Entries;
 
                 string opticalPathIdentifier = m_ThumbnailOriginMetadata[m_ProcessedTileImageCounter].OpticalPathIdentifier.ToString();
-                opticalPathIndex = (int)m_Origin.OpticalData.GetIndex(opticalPathIdentifier);
+                opticalPathIndex = m_Origin.OpticalData.GetIndex(opticalPathIdentifier);
 
                 if (m_Origin.CommonImageData.OpticalData.SegmentedPalettes.ContainsKey(opticalPathIndex))
                 {
@@ -314,13 +314,13 @@ namespace _fenlaVik.MapHandlers
 
                     // Both bounds stop tiles at the right and bottom edges from writing past the
                     // thumbnail when they are larger than the remaining area.
-                    for (int z = 0; z < tile.Height && i + z < Thumbnail.Height; z++)
+                    for (int y = 0; y < tile.Height && i + y < Thumbnail.Height; y++)
                     {
                         for (int x = 0; x < tile.Width && (j + x * bpp) < (Thumbnail.Width * bpp); x++)
                         {
                             for (int channelCounter = 0; channelCounter < ChannelCount; channelCounter++)
                             {
-                                byte val = tileRgbValues[z * tileBmpData.Stride + x * 3 + channelCounter];
+                                byte val = tileRgbValues[y * tileBmpData.Stride + x * 3 + channelCounter];
 
                                 for (int paletteCounter = 0; paletteCounter < 3; paletteCounter++)
                                 {
@@ -331,11 +331,11 @@ namespace _fenlaVik.MapHandlers
 
                                     if (usingSegmentedPalette)
                                     {
-                                        TargetRgbValues[(i + z) * TargetBmpData.Stride + j + x * 3 + paletteCounter] |= (byte)tinted;
+                                        TargetRgbValues[(i + y) * TargetBmpData.Stride + j + x * 3 + paletteCounter] |= tinted;
                                     }
                                     else
                                     {
-                                        TargetRgbValues[(i + z) * TargetBmpData.Stride + j + x * 3 + paletteCounter] = (byte)tinted;
+                                        TargetRgbValues[(i + y) * TargetBmpData.Stride + j + x * 3 + paletteCounter] = tinted;
                                     }
                                 }
 
@@ -387,7 +387,7 @@ namespace _fenlaVik.MapHandlers
             }
 
             // Without extended focus, wait until all focal planes are known
-            if (!HasExtendedFocus && (m_ZCoords.Count < m_ZStackCountWithExtendedPlain))
+            if (!HasExtendedFocus && (m_ZCoords.Count < m_ZStackCountWithExtendedPlane))
             {
                 return false;
             }
@@ -511,7 +511,7 @@ namespace _fenlaVik.MapHandlers
         private Image UncompressJpeg2000Tile(ByteStream CompressedTile)
         {
             string opticalPathIdentifier = m_ThumbnailOriginMetadata[m_ProcessedTileImageCounter].OpticalPathIdentifier.ToString();
-            int opticalPathIndex = (int) m_Origin.CommonImageData.OpticalData.GetIndex(opticalPathIdentifier);
+            int opticalPathIndex = m_Origin.CommonImageData.OpticalData.GetIndex(opticalPathIdentifier);
             bool isPseudoColor = m_Origin.CommonImageData.OpticalData.SegmentedPalettes != null
                                 && m_Origin.CommonImageData.OpticalData.SegmentedPalettes.ContainsKey(opticalPathIndex);
 
