@@ -2,10 +2,10 @@ using System;
 using System.Runtime.InteropServices;
 using _fenlaVik.Interfaces;
 
-// The native runtime pieces Module1 calls. All native memory comes from one allocator, the
-// HGlobal heap: @new, AllocateAligned and MarshalToNativeString take from it, delete and ebu
+// The native runtime pieces NativeBridge calls. All native memory comes from one allocator, the
+// HGlobal heap: @new, AllocateAligned and MarshalToNativeString take from it, delete and free
 // (FreeNativeBlock) give back to it.
-internal partial class Module1
+internal partial class NativeBridge
 {
     /// <summary>
     /// Native operator new. The heap's blocks are aligned for any element type.
@@ -20,10 +20,10 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void delete(void* p, ulong size)
     {
-        ebu(p);
+        free(p);
     }
 
-    internal static unsafe void ebu(void* p)
+    internal static unsafe void free(void* p)
     {
         Marshal.FreeHGlobal(new IntPtr(p));
     }

@@ -4,12 +4,12 @@ using System.Security;
 using _fenlaVik;
 using _fenlaVik.Interfaces;
 
-internal partial class Module1
+internal partial class NativeBridge
 {
     internal static unsafe void UInt16CopyConstruct(ushort* target, ushort* value)
     {
-        // IsDebugAllocationEnabled always returns false, so only the else branch runs.
-        if (IsDebugAllocationEnabled())
+        // IsConstantEvaluated always returns false, so only the else branch runs.
+        if (IsConstantEvaluated())
         {
             ushort* source = UInt16Forward(value);
             UInt16ConstructNew(UInt16ToPointerAlt(target), source);
@@ -49,14 +49,14 @@ internal partial class Module1
     /// Intentionally empty: elements are trivially destructible, so releasing a range needs no
     /// per-element work.
     /// </summary>
-    internal static unsafe void UInt16DeallocateRange(ushort* first, ushort* last, std.UInt16Allocator* allocator)
+    internal static unsafe void UInt16DestroyRange(ushort* first, ushort* last, std.UInt16Allocator* allocator)
     {
     }
 
     internal static unsafe void Int16CopyConstruct(short* target, short* value)
     {
         // Always false, so the placement path below is the one that runs.
-        if (IsDebugAllocationEnabled())
+        if (IsConstantEvaluated())
         {
             short* source = Int16Forward(value);
             Int16ConstructNew(Int16ToPointerAlt(target), source);
@@ -89,14 +89,14 @@ internal partial class Module1
         return *iterator;
     }
 
-    internal static unsafe void Int16DeallocateRange(short* first, short* last, std.Int16Allocator* allocator)
+    internal static unsafe void Int16DestroyRange(short* first, short* last, std.Int16Allocator* allocator)
     {
     }
 
     internal static unsafe void ByteCopyConstruct(byte* target, byte* value)
     {
         // Always false, so the placement path below is the one that runs.
-        if (IsDebugAllocationEnabled())
+        if (IsConstantEvaluated())
         {
             byte* source = ByteForward(value);
             ByteConstructNew(ByteToPointerAlt(target), source);
@@ -129,14 +129,14 @@ internal partial class Module1
         return *iterator;
     }
 
-    internal static unsafe void ByteDeallocateRange(byte* first, byte* last, std.ByteAllocator* allocator)
+    internal static unsafe void ByteDestroyRange(byte* first, byte* last, std.ByteAllocator* allocator)
     {
     }
 
     internal static unsafe void SByteCopyConstruct(sbyte* target, sbyte* value)
     {
         // Always false, so the placement path below is the one that runs.
-        if (IsDebugAllocationEnabled())
+        if (IsConstantEvaluated())
         {
             sbyte* source = SByteForward(value);
             SByteConstructNewBase(SByteToPointer(target), source);
@@ -159,14 +159,14 @@ internal partial class Module1
         return *iterator;
     }
 
-    internal static unsafe void SByteDeallocateRange(sbyte* first, sbyte* last, std.SByteAllocator* allocator)
+    internal static unsafe void SByteDestroyRange(sbyte* first, sbyte* last, std.SByteAllocator* allocator)
     {
     }
 
     internal static unsafe void UInt32CopyConstruct(uint* target, uint* value)
     {
         // Always false, so the placement path below is the one that runs.
-        if (IsDebugAllocationEnabled())
+        if (IsConstantEvaluated())
         {
             uint* source = UInt32Forward(value);
             UInt32ConstructBase(UInt32ToPointerBase(target), source);
@@ -904,7 +904,7 @@ internal partial class Module1
     /// The U1 marshalling sends the bool to native code as a single byte.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool IsDebugAllocationEnabled()
+    internal static bool IsConstantEvaluated()
     {
         return false;
     }
@@ -956,7 +956,7 @@ internal partial class Module1
             // success native code owns the block.
             if (!constructed)
             {
-                delete((void*)block, 8ul);
+                delete(block, 8ul);
             }
         }
         *rpWrapper = root;
@@ -1002,9 +1002,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Despite the AddRef name, this only clears the handle slot; it does not count references.
+    /// Only clears the handle slot; there is no reference counting.
     /// </summary>
-    internal static unsafe INativeTarget* AddRefNativeTarget(INativeTarget* instance)
+    internal static unsafe INativeTarget* InitNativeTarget(INativeTarget* instance)
     {
         ClearInteropBase((CDicomInteropBase*)instance);
         return instance;
@@ -1020,11 +1020,11 @@ internal partial class Module1
         ReleaseNativeTarget((INativeTarget*)instance);
     }
 
-    internal static unsafe CDicomHttpTarget* CloneHttpTarget(CDicomHttpTarget* instance, CDicomHttpTarget* Target)
+    internal static unsafe CDicomHttpTarget* CloneHttpTarget(CDicomHttpTarget* instance, CDicomHttpTarget* crSource)
     {
         // Resolving the source before freeing this instance's handle keeps assigning an object to
         // itself working.
-        DicomHttpTarget source = UnwrapHttpTarget(PeekInteropHandle((CDicomInteropBase*)Target));
+        DicomHttpTarget source = UnwrapHttpTarget(PeekInteropHandle((CDicomInteropBase*)crSource));
         FreeInteropHandle((CDicomInteropBase*)instance);
         WrapHttpTarget(source, (void**)instance);
         return instance;
@@ -1047,7 +1047,7 @@ internal partial class Module1
             // Frees the block only if pinning threw.
             if (!constructed)
             {
-                delete((void*)block, 8ul);
+                delete(block, 8ul);
             }
         }
         *rpWrapper = root;
@@ -1107,7 +1107,7 @@ internal partial class Module1
             // Frees the block only if pinning threw.
             if (!constructed)
             {
-                delete((void*)block, 8ul);
+                delete(block, 8ul);
             }
         }
         *rpWrapper = root;
@@ -1138,7 +1138,7 @@ internal partial class Module1
     /// <summary>
     /// Clears the handle slot only; there is no reference counting.
     /// </summary>
-    internal static unsafe INativeSource* AddRefNativeSource(INativeSource* instance)
+    internal static unsafe INativeSource* InitNativeSource(INativeSource* instance)
     {
         ClearInteropBase((CDicomInteropBase*)instance);
         return instance;
@@ -1149,9 +1149,9 @@ internal partial class Module1
         ReleaseInteropBase((CDicomInteropBase*)instance);
     }
 
-    internal static unsafe INativeDirectorySource* AddRefNativeDirectorySource(INativeDirectorySource* instance)
+    internal static unsafe INativeDirectorySource* InitNativeDirectorySource(INativeDirectorySource* instance)
     {
-        AddRefNativeSource((INativeSource*)instance);
+        InitNativeSource((INativeSource*)instance);
         return instance;
     }
 
@@ -1196,13 +1196,13 @@ internal partial class Module1
         return 0;
     }
 
-    internal static unsafe int GetGreaterOpenedZoomlevelIndex2(CDirectorySource* instance)
+    internal static unsafe int GetGreaterOpenedZoomlevelIndex(CDirectorySource* instance)
     {
         return UnwrapDirectorySource(*(void**)instance).GetGreaterOpenedZoomlevelIndex();
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool PreLoadNextChunk2(CDirectorySource* instance, int FocusId, int Zoomlevel)
+    internal static unsafe bool PreLoadNextChunk(CDirectorySource* instance, int FocusId, int Zoomlevel)
     {
         return UnwrapDirectorySource(*(void**)instance).PreLoadNextChunk(FocusId, Zoomlevel);
     }
@@ -1213,7 +1213,7 @@ internal partial class Module1
         return UnwrapDirectorySource(*(void**)instance).GetIsValidSlideSize();
     }
 
-    internal static unsafe ulong GetSlideSize2(CDirectorySource* instance)
+    internal static unsafe ulong GetSlideSize(CDirectorySource* instance)
     {
         return UnwrapDirectorySource(*(void**)instance).GetSlideSize();
     }
@@ -1248,7 +1248,7 @@ internal partial class Module1
             // Frees the block only if pinning threw; on success ownership passes to native code.
             if (!constructed)
             {
-                delete((void*)block, 8ul);
+                delete(block, 8ul);
             }
         }
         *rpWrapper = root;
@@ -1277,7 +1277,7 @@ internal partial class Module1
             // Frees the block only when pinning threw, so a failed wrap leaves nothing allocated.
             if (!constructed)
             {
-                delete((void*)block, 8ul);
+                delete(block, 8ul);
             }
         }
         *rpWrapper = root;
@@ -1340,7 +1340,7 @@ internal partial class Module1
             // Frees the block only if pinning threw.
             if (!constructed)
             {
-                delete((void*)block, 8ul);
+                delete(block, 8ul);
             }
         }
         *rpWrapper = root;
@@ -1409,6 +1409,6 @@ internal partial class Module1
 
     internal static unsafe void FreeNativeBlock(void* Ptr)
     {
-        ebu(Ptr);
+        free(Ptr);
     }
 }

@@ -1,4 +1,4 @@
-// Native layout of the types Module1 is handed by the native side. They are only used through
+// Native layout of the types NativeBridge is handed by the native side. They are only used through
 // pointers: the std allocators are empty (C++ size 1), and every wrapper starts with the one
 // pointer-sized handle slot of CDicomInteropBase (no vtable), which points to an 8-byte root block
 // that holds a GCHandle to the managed object.

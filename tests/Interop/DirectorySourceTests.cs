@@ -6,7 +6,7 @@ using FellowOakDicom;
 using Xunit;
 
 /// <summary>
-/// The DirectorySource exports of Module1 on slide folders written here (tiles of 512 x 512).
+/// The DirectorySource exports of NativeBridge on slide folders written here (tiles of 512 x 512).
 /// </summary>
 public unsafe class DirectorySourceTests : IDisposable
 {
@@ -47,7 +47,7 @@ public unsafe class DirectorySourceTests : IDisposable
     private static CDirectorySource Wrapped(string folder)
     {
         CDirectorySource wrapper = default;
-        Module1.WrapDirectorySource(new DirectorySource(folder), (void**)&wrapper);
+        NativeBridge.WrapDirectorySource(new DirectorySource(folder), (void**)&wrapper);
         return wrapper;
     }
 
@@ -65,26 +65,26 @@ public unsafe class DirectorySourceTests : IDisposable
         CDirectorySource source = Wrapped(_folder);
 
         bool incremental;
-        Assert.Equal(0, Module1.IsIncrementalMode(&source, &incremental));
+        Assert.Equal(0, NativeBridge.IsIncrementalMode(&source, &incremental));
         Assert.True(incremental);
-        Assert.Equal((ulong)size, Module1.GetSlideSize2(&source));
-        Assert.True(Module1.IsValidSlideSize(&source));
-        char* uid = Module1.GetSlideUid(&source);
+        Assert.Equal((ulong)size, NativeBridge.GetSlideSize(&source));
+        Assert.True(NativeBridge.IsValidSlideSize(&source));
+        char* uid = NativeBridge.GetSlideUid(&source);
         Assert.Equal("1.2.3", new string(uid));
-        Module1.FreeNativeBlock(uid);
+        NativeBridge.FreeNativeBlock(uid);
 
-        Assert.Equal(-1, Module1.GetGreaterOpenedZoomlevelIndex2(&source));
-        Assert.False(Module1.PreLoadNextChunk2(&source, 0, 1));
-        Assert.Equal(1, Module1.GetGreaterOpenedZoomlevelIndex2(&source));
-        Module1.SetPreReading(&source, true);
-        Assert.Equal(new[] { true, true, false }, new[] { Module1.PreLoadNextChunk2(&source, 0, 1), Module1.PreLoadNextChunk2(&source, 0, 1), Module1.PreLoadNextChunk2(&source, 0, 1) });
-        Assert.True(Module1.PreLoadNextChunk2(&source, 0, 0));
-        Assert.Equal(1, Module1.GetGreaterOpenedZoomlevelIndex2(&source));
+        Assert.Equal(-1, NativeBridge.GetGreaterOpenedZoomlevelIndex(&source));
+        Assert.False(NativeBridge.PreLoadNextChunk(&source, 0, 1));
+        Assert.Equal(1, NativeBridge.GetGreaterOpenedZoomlevelIndex(&source));
+        NativeBridge.SetPreReading(&source, true);
+        Assert.Equal(new[] { true, true, false }, new[] { NativeBridge.PreLoadNextChunk(&source, 0, 1), NativeBridge.PreLoadNextChunk(&source, 0, 1), NativeBridge.PreLoadNextChunk(&source, 0, 1) });
+        Assert.True(NativeBridge.PreLoadNextChunk(&source, 0, 0));
+        Assert.Equal(1, NativeBridge.GetGreaterOpenedZoomlevelIndex(&source));
 
-        Assert.Equal(0, Module1.CloseDirectorySource(&source));
-        Assert.False(Module1.PreLoadNextChunk2(&source, 0, 0));
-        Module1.ReleaseDirectorySource(&source);
-        Assert.True(Module1.GetInteropHandle((CDicomInteropBase*)&source) == null);
+        Assert.Equal(0, NativeBridge.CloseDirectorySource(&source));
+        Assert.False(NativeBridge.PreLoadNextChunk(&source, 0, 0));
+        NativeBridge.ReleaseDirectorySource(&source);
+        Assert.True(NativeBridge.GetInteropHandle((CDicomInteropBase*)&source) == null);
     }
 
     /// <summary>
@@ -98,10 +98,10 @@ public unsafe class DirectorySourceTests : IDisposable
         CDirectorySource source = Wrapped(_folder);
 
         bool incremental;
-        Module1.IsIncrementalMode(&source, &incremental);
+        NativeBridge.IsIncrementalMode(&source, &incremental);
         Assert.False(incremental);
-        Assert.False(Module1.IsValidSlideSize(&source));
-        Assert.True(Module1.GetSlideUid(&source) == null);
-        Module1.ReleaseDirectorySource(&source);
+        Assert.False(NativeBridge.IsValidSlideSize(&source));
+        Assert.True(NativeBridge.GetSlideUid(&source) == null);
+        NativeBridge.ReleaseDirectorySource(&source);
     }
 }

@@ -5,7 +5,7 @@ using FellowOakDicomAPIWrapper;
 using Xunit;
 
 /// <summary>
-/// Each kind of native wrapper through Module1: wrap, unwrap, clone onto another wrapper and onto
+/// Each kind of native wrapper through NativeBridge: wrap, unwrap, clone onto another wrapper and onto
 /// itself, release.
 /// </summary>
 public unsafe class InteropHandleTests
@@ -19,54 +19,54 @@ public unsafe class InteropHandleTests
     {
         CDicomInteropBase first = default, second = default;
         Assert.True(wrap(clr, (void**)&first));
-        Assert.Same(clr, unwrap(Module1.PeekInteropHandle(&first)));
+        Assert.Same(clr, unwrap(NativeBridge.PeekInteropHandle(&first)));
 
         clone(&second, &first);
-        Assert.True(Module1.GetInteropHandle(&second) != Module1.GetInteropHandle(&first));
+        Assert.True(NativeBridge.GetInteropHandle(&second) != NativeBridge.GetInteropHandle(&first));
         clone(&second, &second);
-        Assert.Same(clr, unwrap(Module1.PeekInteropHandle(&second)));
+        Assert.Same(clr, unwrap(NativeBridge.PeekInteropHandle(&second)));
 
         release(&first);
-        Assert.True(Module1.GetInteropHandle(&first) == null);
-        Assert.Same(clr, unwrap(Module1.PeekInteropHandle(&second)));
+        Assert.True(NativeBridge.GetInteropHandle(&first) == null);
+        Assert.Same(clr, unwrap(NativeBridge.PeekInteropHandle(&second)));
         release(&second);
         release(&second);
-        Assert.True(Module1.GetInteropHandle(&second) == null);
+        Assert.True(NativeBridge.GetInteropHandle(&second) == null);
     }
 
     [Fact]
     public void PrivateBlock()
     {
-        RoundTrip(new DcmPrivateBlock("ACME 1.0", 0x0009), (c, r) => Module1.WrapPrivateBlock((IDcmPrivateBlock)c, r), r => Module1.UnwrapPrivateBlock(r),
-            (i, s) => Module1.ClonePrivateBlock((CDcmPrivateBlock*)i, (CDcmPrivateBlock*)s), i => Module1.ReleasePrivateBlock((CDcmPrivateBlock*)i));
+        RoundTrip(new DcmPrivateBlock("ACME 1.0", 0x0009), (c, r) => NativeBridge.WrapPrivateBlock((IDcmPrivateBlock)c, r), r => NativeBridge.UnwrapPrivateBlock(r),
+            (i, s) => NativeBridge.ClonePrivateBlock((CDcmPrivateBlock*)i, (CDcmPrivateBlock*)s), i => NativeBridge.ReleasePrivateBlock((CDcmPrivateBlock*)i));
     }
 
     [Fact]
     public void Sequence()
     {
-        RoundTrip(new DcmSequence((Keyword)0x00400710), (c, r) => Module1.WrapSequence((IDcmSequence)c, r), r => Module1.UnwrapSequence(r),
-            (i, s) => Module1.CloneSequence((CDcmSequence*)i, (CDcmSequence*)s), Module1.ReleaseInteropBase);
+        RoundTrip(new DcmSequence((Keyword)0x00400710), (c, r) => NativeBridge.WrapSequence((IDcmSequence)c, r), r => NativeBridge.UnwrapSequence(r),
+            (i, s) => NativeBridge.CloneSequence((CDcmSequence*)i, (CDcmSequence*)s), NativeBridge.ReleaseInteropBase);
     }
 
     [Fact]
     public void HttpTarget()
     {
-        RoundTrip(new DicomHttpTarget(false), (c, r) => Module1.WrapHttpTarget((DicomHttpTarget)c, r), r => Module1.UnwrapHttpTarget(r),
-            (i, s) => Module1.CloneHttpTarget((CDicomHttpTarget*)i, (CDicomHttpTarget*)s), i => Module1.ReleaseHttpTarget((CDicomHttpTarget*)i));
+        RoundTrip(new DicomHttpTarget(false), (c, r) => NativeBridge.WrapHttpTarget((DicomHttpTarget)c, r), r => NativeBridge.UnwrapHttpTarget(r),
+            (i, s) => NativeBridge.CloneHttpTarget((CDicomHttpTarget*)i, (CDicomHttpTarget*)s), i => NativeBridge.ReleaseHttpTarget((CDicomHttpTarget*)i));
     }
 
     [Fact]
     public void NodeTarget()
     {
-        RoundTrip(new DicomNodeTarget(), (c, r) => Module1.WrapNodeTarget((DicomNodeTarget)c, r), r => Module1.UnwrapNodeTarget(r),
-            (i, s) => Module1.CloneNodeTarget((CDicomNodeTarget*)i, (CDicomNodeTarget*)s), i => Module1.ReleaseNodeTarget((CDicomNodeTarget*)i));
+        RoundTrip(new DicomNodeTarget(), (c, r) => NativeBridge.WrapNodeTarget((DicomNodeTarget)c, r), r => NativeBridge.UnwrapNodeTarget(r),
+            (i, s) => NativeBridge.CloneNodeTarget((CDicomNodeTarget*)i, (CDicomNodeTarget*)s), i => NativeBridge.ReleaseNodeTarget((CDicomNodeTarget*)i));
     }
 
     [Fact]
     public void FileTarget()
     {
-        RoundTrip(new FileTarget(false, false, "."), (c, r) => Module1.WrapFileTarget((FileTarget)c, r), r => Module1.UnwrapFileTarget(r),
-            (i, s) => Module1.CloneFileTarget((CFileTarget*)i, (CFileTarget*)s), i => Module1.ReleaseFileTarget((CFileTarget*)i));
+        RoundTrip(new FileTarget(false, false, "."), (c, r) => NativeBridge.WrapFileTarget((FileTarget)c, r), r => NativeBridge.UnwrapFileTarget(r),
+            (i, s) => NativeBridge.CloneFileTarget((CFileTarget*)i, (CFileTarget*)s), i => NativeBridge.ReleaseFileTarget((CFileTarget*)i));
     }
 
     /// <summary>
@@ -76,19 +76,19 @@ public unsafe class InteropHandleTests
     public void Annotations_DisposeReleases_DeleteAlsoFreesTheInstance()
     {
         CWSIAnnotations onStack = default;
-        Assert.True(Module1.WrapAnnotations(new WSIAnnotations(), (void**)&onStack));
-        Module1.DisposeAnnotations(&onStack);
-        Assert.True(Module1.GetInteropHandle((CDicomInteropBase*)&onStack) == null);
+        Assert.True(NativeBridge.WrapAnnotations(new WSIAnnotations(), (void**)&onStack));
+        NativeBridge.DisposeAnnotations(&onStack);
+        Assert.True(NativeBridge.GetInteropHandle((CDicomInteropBase*)&onStack) == null);
 
-        CWSIAnnotations* onHeap = (CWSIAnnotations*)Module1.@new((ulong)sizeof(CWSIAnnotations));
-        Module1.WrapAnnotations(new WSIAnnotations(), (void**)onHeap);
-        Assert.True(Module1.DeleteAnnotations(onHeap, 1) == onHeap);
+        CWSIAnnotations* onHeap = (CWSIAnnotations*)NativeBridge.@new((ulong)sizeof(CWSIAnnotations));
+        NativeBridge.WrapAnnotations(new WSIAnnotations(), (void**)onHeap);
+        Assert.True(NativeBridge.DeleteAnnotations(onHeap, 1) == onHeap);
     }
 
     [Fact]
     public void ByteCounts_ThrowInsteadOfWrapping()
     {
-        Assert.Equal(ulong.MaxValue / 4 * 4, Module1.ByteCountForInt32s(ulong.MaxValue / 4));
-        Assert.Throws<OverflowException>(() => { Module1.AllocateUInt16Storage(null, ulong.MaxValue / 2 + 1); });
+        Assert.Equal(ulong.MaxValue / 4 * 4, NativeBridge.ByteCountForInt32s(ulong.MaxValue / 4));
+        Assert.Throws<OverflowException>(() => { NativeBridge.AllocateUInt16Storage(null, ulong.MaxValue / 2 + 1); });
     }
 }
